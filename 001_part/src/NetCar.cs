@@ -54,7 +54,7 @@ public class NetCar : Photon.MonoBehaviour
 			}
 			if( photonView.owner.customProperties["upgrades"]!=null )
 			{		print ("Assigning Upgrades!");
-					ArrayList list = phpLogin.getUpgradesList((string)photonView.owner.customProperties["upgrades"]);
+					int[] list = phpLogin.getUpgradesList((string)photonView.owner.customProperties["upgrades"]);
 					car.assignUpgrades(list);
 			}
 		}
@@ -282,9 +282,9 @@ public class NetCar : Photon.MonoBehaviour
 				elapsedTime=g.elapsedTime;
 			}
 		}
-		if( gameManager.prevRankTime <= elapsedTime ){
-			print("RPCrankWon=> WARNING: prevRankTime<elapsedTime for this player! (ADJUSTING) "+rankWonCarName);
-			elapsedTime=gameManager.prevRankTime - 0.10;
+		if( elapsedTime <= gameManager.prevRankTime ){
+			print("RPCrankWon=> WARNING: elapsedTime<=prevRankTime for this player! (ADJUSTING) "+rankWonCarName);
+			elapsedTime=gameManager.prevRankTime + 0.10;
 		}
 		Game.rankCount++;
 		photonView.RPC("RPCrankWonInform",PhotonTargets.All,new object[]{rankWonCarName,Game.rankCount,elapsedTime});

@@ -81,6 +81,7 @@ public class phpLogin : MonoBehaviour
 	}
 	
 	private void showWelcome() {
+		formText = string.Empty;
 		savedLogin = PlayerPrefs.GetString("savedLogin");
 		
 		if(savedLogin != null && savedLogin.Length > 0) {

@@ -7,6 +7,10 @@ using UnityScript.Lang;
 [Serializable]
 public class Car : MonoBehaviour
 {
+    public static class CarType
+    {
+        public const int SPEC = -1;//spectator: no car
+    }
     public float wheelCount = 0;
     private bool uAssigned = false;
     private Game g = null;

@@ -1,0 +1,56 @@
+using UnityEngine;
+
+/// <summary>
+/// A team's flag in the arena ("flag-red", "flag-blue"): carried by a car, set in a base, or
+/// dropped where its holder died.
+/// </summary>
+public class Flag : MonoBehaviour
+{
+	[HideInInspector]
+	public bool attachedToBase = false;
+	[HideInInspector]
+	public Car holder = null;
+	public Vector3 carryOffset = new Vector3(0, 2, 0);
+	private Vector3 homePos;
+	private Quaternion homeRot;
+
+	void Awake()
+	{
+		homePos = transform.position;
+		homeRot = transform.rotation;
+	}
+
+	public void attachTo(Car car)
+	{
+		holder = car;
+		attachedToBase = false;
+		transform.parent = car.transform;
+		transform.localPosition = carryOffset;
+	}
+
+	public void attachTo(GameObject @base)
+	{
+		holder = null;
+		attachedToBase = true;
+		transform.parent = @base.transform;
+		transform.localPosition = carryOffset;
+	}
+
+	public void drop()
+	{
+		holder = null;
+		attachedToBase = false;
+		transform.parent = null;
+		Vector3 pos = transform.position;
+		pos.y = homePos.y;
+		transform.position = pos;
+	}
+
+	/// <summary>Back where the round started it.</summary>
+	public void returnHome()
+	{
+		drop();
+		transform.position = homePos;
+		transform.rotation = homeRot;
+	}
+}

@@ -1,0 +1,27 @@
+// Stand-in for the engine's UnityScript runtime: Boo.Lang.Runtime.RuntimeServices and
+// UnityScript.Lang.Array, with the members the scripts call.
+using System.Collections.Generic;
+
+namespace Boo.Lang.Runtime
+{
+	public static class RuntimeServices
+	{
+		public static bool EqualityOperator(object a, object b)
+		{
+			if (a is UnityEngine.Object || b is UnityEngine.Object) return (UnityEngine.Object)a == (UnityEngine.Object)b;
+			return Equals(a, b);
+		}
+	}
+}
+
+namespace UnityScript.Lang
+{
+	/// <summary>UnityScript's growable array of objects.</summary>
+	public class Array
+	{
+		readonly List<object> items = new List<object>();
+		public object this[int index] { get { return items[index]; } set { items[index] = value; } }
+		public int length { get { return items.Count; } }
+		public void Add(object item) { items.Add(item); }
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh run of the game for each test: the game's and the stand-ins' statics as at start, a
+/// preferences file of its own, and the login server stand-in on a loopback port.
+/// </summary>
+public class Play
+{
+	public static readonly LoginServer server = new LoginServer("YOUR_SERVER_HASH", null, Path.Combine(AppContext.BaseDirectory, "news.txt"));
+	public static readonly string url = server.Start(0);
+
+	public Play(string level = "Splash", string multiplayerMode = null)
+	{
+		Debug.output = s => { };
+		foreach (Type t in new[] { typeof(phpLogin), typeof(MainMenu), typeof(Game), typeof(PhotonNetwork), typeof(Input), typeof(UnityEngine.Random) })
+			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+		GlassManager.timeToPlayAudio = 0;
+		PlayerPrefs.path = Path.GetTempFileName();
+		Scenes.Register(url);
+		if (multiplayerMode != null) Scenes.Start(level, multiplayerMode);
+		else Engine.Load(level);
+	}
+
+	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
+
+	/// <summary>Steps frames until the condition holds, giving web requests real time to answer.</summary>
+	public void Until(Func<bool> condition, int maxFrames = 2000)
+	{
+		for (int i = 0; i < maxFrames && !condition(); i++) { Engine.Frame(); Thread.Sleep(1); }
+		Assert.True(condition(), "condition not reached; screen:\n" + Screen());
+	}
+
+	public string Screen() { return string.Join("\n", GUI.controls); }
+	public bool Shows(string text) { return GUI.controls.Any(c => c.text.Contains(text)); }
+	public void Click(string text) { GUI.Click(text); Frames(1); }
+	public void Type(string label, string text)
+	{
+		GUIControl field = GUI.controls.SkipWhile(c => c.text != label).First(c => c.kind == "text");
+		GUI.Type(field.number, text);
+		Frames(1);
+	}
+	public static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
+}
