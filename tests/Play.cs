@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -15,13 +17,18 @@ public class Play
 {
 	public static readonly LoginServer server = new LoginServer("YOUR_SERVER_HASH", null, Path.Combine(AppContext.BaseDirectory, "news.txt"));
 	public static readonly string url = server.Start(0);
+	/// <summary>The game's statics as at start, restored for each test.</summary>
+	static readonly Dictionary<FieldInfo, object> initial = new[] { typeof(phpLogin), typeof(MainMenu), typeof(Game), typeof(PhotonNetwork), typeof(GlassManager) }
+		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+		.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
 
 	public Play(string level = "Splash", string multiplayerMode = null)
 	{
 		Debug.output = s => { };
-		foreach (Type t in new[] { typeof(phpLogin), typeof(MainMenu), typeof(Game), typeof(PhotonNetwork), typeof(Input), typeof(UnityEngine.Random) })
-			if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
-		GlassManager.timeToPlayAudio = 0;
+		foreach (KeyValuePair<FieldInfo, object> f in initial) f.Key.SetValue(null, f.Value);
+		PhotonNetwork.player = new PhotonPlayer(1, "");
+		PhotonNetwork.Disconnect();
+		GUI.controls = new List<GUIControl>();
 		PlayerPrefs.path = Path.GetTempFileName();
 		Scenes.Register(url);
 		if (multiplayerMode != null) Scenes.Start(level, multiplayerMode);
@@ -39,7 +46,8 @@ public class Play
 
 	public string Screen() { return string.Join("\n", GUI.controls); }
 	public bool Shows(string text) { return GUI.controls.Any(c => c.text.Contains(text)); }
-	public void Click(string text) { GUI.Click(text); Frames(1); }
+	/// <summary>Clicks in one pass; the next pass shows what the click did.</summary>
+	public void Click(string text) { GUI.Click(text); Frames(2); }
 	public void Type(string label, string text)
 	{
 		GUIControl field = GUI.controls.SkipWhile(c => c.text != label).First(c => c.kind == "text");
