@@ -391,7 +391,7 @@ public class MainMenu : MonoBehaviour {
 			
 			scrollPos=GUILayout.BeginScrollView(scrollPos);
 			
-			
+			if(leaders==null) GUILayout.Label(leadersText);
 			
 			if(leaders!=null && leaders.Length>0) {
 				int i=0;
