@@ -29,18 +29,25 @@ public class Play
 		PhotonNetwork.player = new PhotonPlayer(1, "");
 		PhotonNetwork.Disconnect();
 		GUI.controls = new List<GUIControl>();
+		Engine.errors.Clear();
 		PlayerPrefs.path = Path.GetTempFileName();
 		Scenes.Register(url);
 		if (multiplayerMode != null) Scenes.Start(level, multiplayerMode);
 		else Engine.Load(level);
 	}
 
-	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
+	/// <summary>Steps frames; a script's exception fails the test.</summary>
+	public void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
+	static void Frame()
+	{
+		Engine.Frame();
+		Assert.True(Engine.errors.Count == 0, string.Join("\n", Engine.errors));
+	}
 
 	/// <summary>Steps frames until the condition holds, giving web requests real time to answer.</summary>
 	public void Until(Func<bool> condition, int maxFrames = 2000)
 	{
-		for (int i = 0; i < maxFrames && !condition(); i++) { Engine.Frame(); Thread.Sleep(1); }
+		for (int i = 0; i < maxFrames && !condition(); i++) { Frame(); Thread.Sleep(1); }
 		Assert.True(condition(), "condition not reached; screen:\n" + Screen());
 	}
 

@@ -312,7 +312,9 @@ namespace UnityEngine
 		{
 			MethodInfo m = Methods(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length <= 1);
 			if (m == null) return;
-			object result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new object[] { value });
+			object result;
+			try { result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new object[] { value }); }
+			catch (TargetInvocationException e) { Error(e.InnerException); return; }
 			if (result is IEnumerator && target is MonoBehaviour) Engine.StartCoroutine((MonoBehaviour)target, (IEnumerator)result);
 		}
 
@@ -325,12 +327,23 @@ namespace UnityEngine
 			return c;
 		}
 
+		/// <summary>A script's exceptions are logged, as the engine does, and kept for a look.</summary>
+		public static readonly List<Exception> errors = new List<Exception>();
+		static void Error(Exception e)
+		{
+			errors.Add(e);
+			Debug.Log(e);
+		}
+
 		static void Advance(Coroutine c)
 		{
 			while (true)
 			{
 				IEnumerator top = c.stack.Peek();
-				if (!top.MoveNext())
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e) { Error(e); c.done = true; return; }
+				if (!more)
 				{
 					c.stack.Pop();
 					if (c.stack.Count == 0) { c.done = true; return; }
