@@ -133,7 +133,9 @@ public static class Scenes
 			Car("Enemy2", PointAt(0) + start * new Vector3(6, 0, 4), start, false);
 		}
 		MainCamera(true);
-		Add<followCam>(new GameObject("Sky")).addLocalPos = true;
+		GameObject sky = new GameObject("Sky");
+		sky.transform.position = new Vector3(0, 50, 0);
+		Add<followCam>(sky).addLocalPos = true;
 		Add<GlassManager>(new GameObject("GlassManager"));
 	}
 
@@ -163,7 +165,7 @@ public static class Scenes
 		Add<SoundController>(o);
 		Car car = Add<Car>(o);
 		car.isPlayer = isPlayer;
-		Add<MeshRenderer>(Child(o, "Body", Vector3.zero));
+		car.colorRenderers = new[] { Add<MeshRenderer>(Child(o, "Body", Vector3.zero)) };
 		Add<MeshRenderer>(Child(o, "proxyVis", Vector3.zero));
 		GameObject tag = Child(o, "Nametag", new Vector3(0, 2, 0));
 		Add<Nametag>(tag);
