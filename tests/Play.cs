@@ -22,7 +22,7 @@ public class Play
 		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 		.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
 
-	public Play(string level = "Splash", string multiplayerMode = null)
+	public Play(string level = "Splash")
 	{
 		Debug.output = s => { };
 		foreach (KeyValuePair<FieldInfo, object> f in initial) f.Key.SetValue(null, f.Value);
@@ -30,10 +30,10 @@ public class Play
 		PhotonNetwork.Disconnect();
 		GUI.controls = new List<GUIControl>();
 		Engine.errors.Clear();
+		Time.frameCount += 600;
 		PlayerPrefs.path = Path.GetTempFileName();
 		Scenes.Register(url);
-		if (multiplayerMode != null) Scenes.Start(level, multiplayerMode);
-		else Engine.Load(level);
+		Engine.Load(level);
 	}
 
 	/// <summary>Steps frames; a script's exception fails the test.</summary>

@@ -30,7 +30,7 @@ public class Flag : MonoBehaviour
 
 	public void attachTo(GameObject @base)
 	{
-		holder = null;
+		release();
 		attachedToBase = true;
 		transform.parent = @base.transform;
 		transform.localPosition = carryOffset;
@@ -38,12 +38,19 @@ public class Flag : MonoBehaviour
 
 	public void drop()
 	{
-		holder = null;
+		release();
 		attachedToBase = false;
 		transform.parent = null;
 		Vector3 pos = transform.position;
 		pos.y = homePos.y;
 		transform.position = pos;
+	}
+
+	/// <summary>The flag has no holder any more: the room's owner of it goes too.</summary>
+	private void release()
+	{
+		if(holder != null) holder.SendMessage("removeFlagOwner", name.Substring(name.IndexOf('-') + 1));
+		holder = null;
 	}
 
 	/// <summary>Back where the round started it.</summary>

@@ -389,7 +389,7 @@ namespace UnityEngine
 		/// Clones a game object with its children and components; references inside the clone
 		/// point to the clone's own parts. New scripts are woken at once, as the engine does.
 		/// </summary>
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Action<GameObject> prepare = null)
 		{
 			GameObject source = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
@@ -397,6 +397,7 @@ namespace UnityEngine
 			foreach (Component c in map.Values.OfType<Component>()) Remap(c, map);
 			if (position.HasValue) copy.transform.position = position.Value;
 			if (rotation.HasValue) copy.transform.rotation = rotation.Value;
+			if (prepare != null) prepare(copy);
 			if (!loading)
 				foreach (MonoBehaviour s in copy.transform.GetComponentsInChildren(typeof(MonoBehaviour))) if (!s.awoken && s.gameObject.active) Wake(s);
 			return map[original];

@@ -19,7 +19,7 @@ public class PhotonPlayer
 	public string name = "";
 	public Hashtable customProperties = new Hashtable();
 	public PhotonPlayer(int id, string name) { ID = id; this.name = name; }
-	public void SetCustomProperties(Hashtable props) { foreach (DictionaryEntry e in props) customProperties[e.Key] = e.Value; }
+	public void SetCustomProperties(Hashtable props) { foreach (DictionaryEntry e in new Hashtable(props)) customProperties[e.Key] = e.Value; }
 	public override string ToString() { return name; }
 }
 
@@ -35,7 +35,7 @@ public class RoomInfo
 public class Room : RoomInfo
 {
 	public PhotonPlayer master;
-	public void SetCustomProperties(Hashtable props) { foreach (DictionaryEntry e in props) customProperties[e.Key] = e.Value; }
+	public void SetCustomProperties(Hashtable props) { foreach (DictionaryEntry e in new Hashtable(props)) customProperties[e.Key] = e.Value; }
 }
 
 public struct PhotonMessageInfo
@@ -111,6 +111,7 @@ public static class PhotonNetwork
 	public static List<KeyValuePair<string, PhotonTargets>> sentRPCs = new List<KeyValuePair<string, PhotonTargets>>();
 	static float connectedAt = -1;
 	static int nextViewID = 1;
+	static readonly List<PhotonPlayer> arriving = new List<PhotonPlayer>();
 
 	public static void ConnectUsingSettings(string gameVersion)
 	{
@@ -138,8 +139,8 @@ public static class PhotonNetwork
 	}
 
 	/// <summary>
-	/// Joins a lobby room; the other players' cars already in it arrive as remote views, from the
-	/// prefab each one lists ("car" unless given).
+	/// Joins a lobby room; the other players' cars already in it arrive as remote views at the next
+	/// network tick, from the prefab each one lists ("car" unless given).
 	/// </summary>
 	public static bool JoinRoom(string roomName)
 	{
@@ -150,8 +151,7 @@ public static class PhotonNetwork
 		room.players.AddRange(others);
 		room.players.Add(player);
 		rooms[rooms.IndexOf(info)] = room;
-		foreach (PhotonPlayer p in others)
-			Spawn((p.customProperties["prefab"] as string) ?? "car", p, Vector3.zero, Quaternion.identity);
+		arriving.AddRange(others);
 		return true;
 	}
 
@@ -171,11 +171,13 @@ public static class PhotonNetwork
 	static GameObject Spawn(string prefabName, PhotonPlayer owner, Vector3 position, Quaternion rotation)
 	{
 		GameObject prefab = (GameObject)Resources.Load(prefabName);
-		GameObject copy = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
-		PhotonView view = copy.GetComponent<PhotonView>();
-		view.owner = owner;
-		view.isMine = owner == player;
-		view.viewID = owner.ID * 1000 + nextViewID++;
+		GameObject copy = (GameObject)Engine.Clone(prefab, position, rotation, o =>
+		{
+			PhotonView view = o.GetComponent<PhotonView>();
+			view.owner = owner;
+			view.isMine = owner == player;
+			view.viewID = owner.ID * 1000 + nextViewID++;
+		});
 		copy.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(owner));
 		return copy;
 	}
@@ -183,6 +185,9 @@ public static class PhotonNetwork
 	/// <summary>Each network tick the owned views write their state into a stream.</summary>
 	static void Tick()
 	{
+		foreach (PhotonPlayer p in arriving.ToArray())
+			if (room != null && room.players.Contains(p)) Spawn((p.customProperties["prefab"] as string) ?? "car", p, Vector3.zero, Quaternion.identity);
+		arriving.Clear();
 		if (room == null || Time.frameCount % Math.Max(1, (int)Math.Round(1 / Time.deltaTime / ticksPerSecond)) != 0) return;
 		foreach (PhotonView v in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
 			if (v.isMine)
