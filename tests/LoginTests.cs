@@ -29,7 +29,9 @@ public class LoginTests
 	{
 		Account("walt", "wheels1", 650);
 		Play play = LoginScreen();
-		SignIn(play, "walt", "wheels1");
+		play.Type("Login ID:", "walt");
+		play.Type("Password:", "wheels1");
+		Input.Press("return");
 		play.Until(() => play.Shows("LOGOUT"));
 		Assert.Equal("walt", PlayerPrefs.GetString("savedLogin"));
 		Assert.Equal("walt", Game.login);

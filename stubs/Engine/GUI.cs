@@ -68,18 +68,18 @@ namespace UnityEngine
 		static List<GUIControl> pass = new List<GUIControl>();
 		static int clickNumber;
 		static string clickText;
-		static int typeNumber;
-		static string typed;
+		static readonly Dictionary<int, string> typed = new Dictionary<int, string>();
 
 		public static void Click(int number) { clickNumber = number; }
 		public static void Click(string text) { clickText = text; }
-		public static void Type(int number, string text) { typeNumber = number; typed = text; }
+		public static void Type(int number, string text) { typed[number] = text; }
 
 		internal static void BeginPass() { pass = new List<GUIControl>(); changed = false; }
 		internal static void EndPass()
 		{
 			controls = pass;
-			clickNumber = typeNumber = 0;
+			clickNumber = 0;
+			typed.Clear();
 			clickText = null;
 		}
 
@@ -94,9 +94,10 @@ namespace UnityEngine
 		internal static string TextArea(string text, int maxLength)
 		{
 			GUIControl c = Record("text", text);
-			if (c.number == typeNumber)
+			string input;
+			if (typed.TryGetValue(c.number, out input))
 			{
-				text = maxLength > 0 && typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
+				text = maxLength > 0 && input.Length > maxLength ? input.Substring(0, maxLength) : input;
 				c.text = text;
 				changed = true;
 			}
