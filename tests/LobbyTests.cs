@@ -115,8 +115,7 @@ public class LobbyTests
 	[Fact]
 	public void LeadersListsNamesXPAndLevel()
 	{
-		Play.server.Answer("playerLogin.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "formLogin", "leader" }, { "formPassword", "wheels1" }, { "guiMode", "newAccount" } });
-		Play.server.Answer("playerUpdate.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "loginName", "leader" }, { "honorPoints", "999999" } });
+		Play.Account("leader", "wheels1", 999999);
 		Play play = Lobby();
 		play.Click("Leaders");
 		play.Until(() => play.Shows("1. "));

@@ -4,12 +4,6 @@ using Xunit;
 
 public class LoginTests
 {
-	static void Account(string login, string password, int xp)
-	{
-		Play.server.Answer("playerLogin.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "formLogin", login }, { "formPassword", password }, { "guiMode", "newAccount" } });
-		Play.server.Answer("playerUpdate.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "loginName", login }, { "honorPoints", "" + xp } });
-	}
-
 	static Play LoginScreen()
 	{
 		Play play = new Play();
@@ -27,7 +21,7 @@ public class LoginTests
 	[Fact]
 	public void SignInReadsNicknameAndXPAndShowsTheLobby()
 	{
-		Account("walt", "wheels1", 650);
+		Play.Account("walt", "wheels1", 650);
 		Play play = LoginScreen();
 		play.Type("Login ID:", "walt");
 		play.Type("Password:", "wheels1");
@@ -79,8 +73,8 @@ public class LoginTests
 	[Fact]
 	public void XPStatsSetLevelBucksAndRank()
 	{
-		Account("topdog", "wheels1", 99000);
-		Account("rookie", "wheels1", 650);
+		Play.Account("topdog", "wheels1", 99000);
+		Play.Account("rookie", "wheels1", 650);
 		Play play = new Play();
 		phpLogin.formLogin = "rookie";
 		phpLogin.honorPoints = 650;
@@ -111,8 +105,8 @@ public class LoginTests
 	[Fact]
 	public void SignInErrorsShowTheirMessages()
 	{
-		Account("walt", "wheels1", 650);
-		Account("rex", "wheels1", 650);
+		Play.Account("walt", "wheels1", 650);
+		Play.Account("rex", "wheels1", 650);
 		Play play = LoginScreen();
 		SignIn(play, "walt", "abc");
 		Assert.Contains("Please enter your Password", play.Screen());

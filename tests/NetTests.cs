@@ -59,7 +59,7 @@ public class NetTests
 	[Fact]
 	public void RanksGoInFinishingOrderAndXPIsSaved()
 	{
-		LoginServerAccount("racer", 100);
+		Play.Account("racer", "wheels1", 100);
 		Play play = Room(Scenes.Race, "race", "Sunday Cup");
 		phpLogin.formLogin = "racer";
 		phpLogin.isGuest = false;
@@ -81,12 +81,6 @@ public class NetTests
 		Assert.Equal(150, phpLogin.honorPoints);
 		Assert.Equal("3", PhotonNetwork.player.customProperties["rankWon"]);
 		play.Until(() => Play.server.Answer("getLeaders.php", new Dictionary<string, string>()).Contains("racer,150"));
-	}
-
-	static void LoginServerAccount(string login, int xp)
-	{
-		Play.server.Answer("playerLogin.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "formLogin", login }, { "formPassword", "wheels1" }, { "guiMode", "newAccount" } });
-		Play.server.Answer("playerUpdate.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "loginName", login }, { "honorPoints", "" + xp } });
 	}
 
 	[Fact]

@@ -37,6 +37,13 @@ public class Play
 	}
 
 	/// <summary>Steps frames; a script's exception fails the test.</summary>
+	/// <summary>An account on the login server stand-in, with its XP.</summary>
+	public static void Account(string login, string password, int xp)
+	{
+		server.Answer("playerLogin.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "formLogin", login }, { "formPassword", password }, { "guiMode", "newAccount" } });
+		server.Answer("playerUpdate.php", new Dictionary<string, string> { { "hash", phpLogin.hash }, { "loginName", login }, { "honorPoints", "" + xp } });
+	}
+
 	public void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 	static void Frame()
 	{
