@@ -41,6 +41,7 @@ public class GarageTests
 	{
 		Play play = Garage(600);
 		Assert.Equal(220, phpLogin.totalMotorBucks);
+		Assert.True(GameObject.Find("GarageCar").GetComponent("NetCar") == null && GameObject.Find("GarageCar").GetComponent("PhotonView") == null);
 		Assert.True(play.Shows("$220"));
 		Assert.True(ClickAll(play, true) > 0);
 		int spent = phpLogin.getTotalBucksSpent();
