@@ -90,6 +90,11 @@ public class RaceTests
 		Assert.True(Enemy(1).pCurPathNum > 2 && Enemy(2).pCurPathNum > 2);
 		Assert.InRange(Enemy(1).pGoalPathNum - Enemy(1).pCurPathNum, 4, 5);
 		Assert.True(Vector3.Distance(Enemy(1).tf.position, Scenes.PointAt(Enemy(1).pCurPathNum)) < 30);
+
+		Player.pCurPathNum = Enemy(1).pCurPathNum + 15;
+		int goal = Enemy(1).pGoalPathNum;
+		play.Frames(1);
+		Assert.Equal(Scenes.PointAt(goal), Enemy(1).tf.position);
 	}
 
 	[Fact]
