@@ -67,7 +67,7 @@ namespace UnityEngine
 		public static bool lockCursor, showCursor = true;
 	}
 
-	public enum KeyCode { None, Return, Space, UpArrow, DownArrow, LeftArrow, RightArrow, LeftShift, RightShift, Escape, Mouse0 }
+	public enum KeyCode { None, Return, Space, UpArrow, DownArrow, LeftArrow, RightArrow }
 
 	/// <summary>Keys held for a number of frames and keys pressed once, as the player types them.</summary>
 	public static class Input
@@ -78,9 +78,7 @@ namespace UnityEngine
 
 		static readonly Dictionary<KeyCode, string> names = new Dictionary<KeyCode, string> {
 			{ KeyCode.Return, "return" }, { KeyCode.Space, "space" }, { KeyCode.UpArrow, "up" }, { KeyCode.DownArrow, "down" },
-			{ KeyCode.LeftArrow, "left" }, { KeyCode.RightArrow, "right" }, { KeyCode.LeftShift, "left shift" },
-			{ KeyCode.RightShift, "right shift" }, { KeyCode.Escape, "escape" }, { KeyCode.Mouse0, "mouse 0" } };
-		public static string Name(KeyCode key) { return names[key]; }
+			{ KeyCode.LeftArrow, "left" }, { KeyCode.RightArrow, "right" } };
 
 		public static void Hold(string key, int frames) { held[key.ToLower()] = frames; }
 		public static void Press(string key)

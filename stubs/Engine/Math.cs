@@ -150,7 +150,6 @@ namespace UnityEngine
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
 		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0, 1); }
-		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float InverseLerp(float a, float b, float v) { return a == b ? 0 : Clamp01((v - a) / (b - a)); }
 	}
 
@@ -159,7 +158,6 @@ namespace UnityEngine
 		public static System.Random generator = new System.Random(1);
 		public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
-		public static float value { get { return (float)generator.NextDouble(); } }
 		public static Vector3 onUnitSphere
 		{
 			get
@@ -176,9 +174,6 @@ namespace UnityEngine
 		public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public static Color white { get { return new Color(1, 1, 1); } }
 		public static Color red { get { return new Color(1, 0, 0); } }
-		public static Color blue { get { return new Color(0, 0, 1); } }
-		public static Color green { get { return new Color(0, 1, 0); } }
-		public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
 	}
 
 	public struct Rect

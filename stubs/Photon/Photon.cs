@@ -74,7 +74,7 @@ public class PhotonView : MonoBehaviour
 	/// <summary>Runs the named [RPC] method of this view's scripts, as a message from the sender.</summary>
 	public void Deliver(string method, PhotonPlayer sender, params object[] args)
 	{
-		foreach (MonoBehaviour s in gameObject.transform.GetComponentsInChildren(typeof(MonoBehaviour)).Where(c => c.gameObject == gameObject))
+		foreach (MonoBehaviour s in gameObject.components.OfType<MonoBehaviour>().ToList())
 			foreach (MethodInfo m in Engine.Methods(s.GetType(), method))
 			{
 				ParameterInfo[] ps = m.GetParameters();
