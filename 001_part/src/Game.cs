@@ -298,7 +298,7 @@ public class Game : MonoBehaviour
 		if(!isPlayLevel) return;
 		if(lastInformMsg != string.Empty) GUI.Label(new Rect(Screen.width / 2 - 150, 100, 300, 40), lastInformMsg);
 		if(player == null) return;
-		GUI.Label(new Rect(20, 20, 200, 20), "LAP " + Mathf.Min(curLap, totalLaps) + "/" + totalLaps);
+		if(multiplayerMode != "arena") GUI.Label(new Rect(20, 20, 200, 20), "LAP " + Mathf.Min(curLap, totalLaps) + "/" + totalLaps);
 		GUI.Label(new Rect(20, 40, 200, 20), "TIME " + elapsedTime.ToString("0.00"));
 		GUI.Label(new Rect(20, 60, 200, 20), "HEALTH " + Mathf.CeilToInt(player.health));
 		if(multiplayerMode == "arena")
