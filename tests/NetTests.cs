@@ -25,17 +25,19 @@ public class NetTests
 	[Fact]
 	public void NetworkedCarsSendAndFollowTheirState()
 	{
-		Play play = new Play();
+		Play play = LobbyTests.Lobby();
 		PlayerPrefs.SetInt(".1.1", 2);
 		phpLogin.honorPoints = 600;
-		PhotonNetwork.playerName = "Ty";
-		MainMenu.pRoomName = "Sunday Cup";
+		play.Type("Nickname:", "Ty");
+		play.Click("JOIN");
+		play.Until(() => Application.loadedLevelName == "Garage");
 		Scenes.Start(Scenes.Race, "race");
 		play.Until(() => G.player != null);
 		play.Frames(1);
 		Assert.True(View(Me).isMine && Me.isPlayer && Me.tag == "Player");
 		Assert.Equal("" + View(Me).viewID, Me.nameID);
 		Assert.Equal("Ty", Me.nickname);
+		Assert.Equal(1, Me.pCurPathNum);
 		Assert.Equal(134, Me.topSpeed);
 		Car rex = Named("Rex");
 		Assert.True(!View(rex).isMine && rex.isNetEnemy && rex.tag == "enemy");

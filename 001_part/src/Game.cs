@@ -125,10 +125,15 @@ public class Game : MonoBehaviour
 		return upgradeCosts[Mathf.Clamp(level, 0, upgradeCosts.Length - 1)];
 	}
 
-	IEnumerator Start()
+	/// <summary>The level's camera and track, found before any script's Start needs them.</summary>
+	void Awake()
 	{
 		cam = (CarCam)FindObjectOfType(typeof(CarCam));
 		paths = (Paths)FindObjectOfType(typeof(Paths));
+	}
+
+	IEnumerator Start()
+	{
 		if(!isPlayLevel)
 		{
 			player = findPlayer();
