@@ -56,6 +56,10 @@ public class NetTests
 		Assert.True(Vector3.Distance(rex.tf.position, new Vector3(30, 0, 5)) < 1);
 		Assert.Equal(0.5f, rex.steer);
 		Assert.Equal("Rex - 3", rex.tf.Find("Nametag").GetComponent<TextMesh>().text);
+
+		// Mia's car, a clone of the same prefab, stands in the finish box: the player's lap still counts.
+		RaceTests.DriveTo(play, Me, 1, Scenes.TrackPoints);
+		Assert.Equal(2, Me.pCurLap);
 	}
 
 	[Fact]

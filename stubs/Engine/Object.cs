@@ -414,6 +414,7 @@ namespace UnityEngine
 			{
 				Component n = (Component)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
 				n.go = copy;
+				if (n is Rigidbody) ((Rigidbody)n).inside = new HashSet<Collider>();
 				MonoBehaviour s = n as MonoBehaviour;
 				if (s != null) s.awoken = s.started = false;
 				copy.components.Add(n);

@@ -20,7 +20,7 @@ namespace UnityEngine
 		public CollisionDetectionMode collisionDetectionMode;
 		float maxAngularVelocity = 7;
 		Vector3 force, torque;
-		internal readonly HashSet<Collider> inside = new HashSet<Collider>();
+		internal HashSet<Collider> inside = new HashSet<Collider>();
 
 		public bool resting { get { return transform.position.y <= Physics.groundY + 0.01f; } }
 		public void AddForce(Vector3 f) { force += f; }
