@@ -32,6 +32,8 @@ public class Flag : MonoBehaviour
 	{
 		release();
 		attachedToBase = true;
+		// A flag set in a base takes no pickups until it goes home again.
+		collider.enabled = false;
 		transform.parent = @base.transform;
 		transform.localPosition = carryOffset;
 	}
@@ -59,5 +61,6 @@ public class Flag : MonoBehaviour
 		drop();
 		transform.position = homePos;
 		transform.rotation = homeRot;
+		collider.enabled = true;
 	}
 }
