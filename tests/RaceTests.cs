@@ -21,7 +21,7 @@ public class RaceTests
 	}
 
 	/// <summary>Moves a car along the track's points, a frame at each.</summary>
-	public static void DriveTo(Play play, Car car, int from, int to)
+	internal static void DriveTo(Play play, Car car, int from, int to)
 	{
 		for (int i = from; i <= to; i++)
 		{
