@@ -139,6 +139,8 @@ public class RaceTests
 		Assert.True(car.health > 59 && car.health < 61);
 		Assert.True(bar.Find("HealthGreen").renderer.enabled);
 		Assert.True(bar.Find("HealthGreen").localScale.y < 0.61f);
+		play.Frames(10);
+		Assert.Equal(1 / car.armorCoef, bar.localScale.z, 3);
 		int parts = Object.FindObjectsOfType(typeof(Rigidbody)).Length;
 		car.addHealth(-100);
 		Assert.False(car.isActive);

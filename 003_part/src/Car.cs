@@ -1032,7 +1032,7 @@ public class Car : MonoBehaviour
 		float goalAngle = 0;
 		float turboMeterZV2 = 5f;
 		// Cars copy isInCar from the player each frame.
-		if (carTypeNum>0) isInCar=g.player.isInCar;
+		if (carTypeNum>0&&g!=null) isInCar=g.player.isInCar;
 		if (Application.loadedLevelName == "Garage")UpdateWheelGraphics(Vector3.zero);
 		else
 		{
@@ -1400,7 +1400,7 @@ public class Car : MonoBehaviour
 			//update bar length
 			{
 				Vector3 barScale = healthBar.transform.localScale;
-				barScale.z = healthBar.transform.localScale.z + 1/armorCoef;
+				barScale.z = 1/armorCoef;
 				healthBar.transform.localScale=(barScale);
 			}
 			if(--cShowHealth==0 && healthBar!=null) showChildren(healthBar,false);
