@@ -50,6 +50,7 @@ public class LoginTests
 		play.Until(() => phpLogin.logged);
 		Assert.Equal("newbie", PlayerPrefs.GetString("nickname"));
 		Assert.Equal("newbie", PhotonNetwork.playerName);
+		Assert.Equal("newbie", Game.login);
 		Assert.Equal(0, phpLogin.xp);
 
 		play = LoginScreen();

@@ -358,7 +358,8 @@ public class MainMenu : MonoBehaviour {
 			GUILayout.BeginHorizontal();
 			
 
-			
+			GUILayout.EndHorizontal();
+			GUILayout.EndArea();
 			return;
 		} else if(menuMode=="news") {
 			GUI.skin.label.alignment=TextAnchor.UpperLeft;
@@ -776,6 +777,7 @@ public class MainMenu : MonoBehaviour {
 			yield return null;
 		if(www.error!=null || string.Equals(www.text,"dberror")) {
 			leadersText=www.error+"\n(Sorry)\n Cannot connect at this time.\nPlease try again later.";
+			www.Dispose();
 		} else {
 			leadersText="___Top Players___";
 			string webdata=www.text;
@@ -801,6 +803,7 @@ public class MainMenu : MonoBehaviour {
 		
 		if(www.error!=null || string.Equals(www.text,"dberror")) {
 			newsText=www.error+"\n(Sorry)\n Cannot connect at this time.\nPlease try again later.";
+			www.Dispose();
 
 		} else {
 			newsText=www.text;

@@ -79,7 +79,7 @@ public class NetCar : Photon.MonoBehaviour
 		}
 		if(photonView.owner.customProperties["login"]!=null )
 		{ 
-			car.isAdmin=((string)photonView.owner.customProperties["login"])=="siteadmin";
+			car.isAdmin=photonView.isMine && ((string)photonView.owner.customProperties["login"])=="siteadmin";
 		}
 		if( PhotonNetwork.room.customProperties["flagOwner_"+car.enemyTeamName]!=null && ((string)PhotonNetwork.room.customProperties["flagOwner_"+car.enemyTeamName]).Equals(car.nameID) )
 		{
@@ -297,6 +297,7 @@ public class NetCar : Photon.MonoBehaviour
 			Game.rankCount=rankNum;
 		}
 		Car rankWonCar = g.getCarNamed(rankWonCarName);
+		if(!rankWonCar){ Debug.Log ("RPCrankWonInform:Warning:  a car is missing! -> "+rankWonCarName); return; }
 		rankWonCar.rankWon=rankNum;
 		rankWonCar.rankWonElapsedTime=elapsedTime;
 		if( Game.totalRacers<PhotonNetwork.playerList.Length ){
@@ -396,7 +397,7 @@ public class NetCar : Photon.MonoBehaviour
 	[RPC]
 	void RPCshowFire(string carFiring_Name) {
 		Car carFiring=g.getCarNamed(carFiring_Name);
-		if(carFiring!=g.player && carFiring.distToCam<1000  ){
+		if(carFiring && carFiring!=g.player && carFiring.distToCam<1000  ){
 			carFiring.gun.showFire();
 		}
 	}
@@ -419,6 +420,7 @@ public class NetCar : Photon.MonoBehaviour
 
 	[RPC]
 	void RPCselfDestruct(string carName,string msg) { 
+		if(!g.getCarNamed(carName)){ Debug.Log ("RPCselfDestruct:Warning:  a car is missing! -> "+carName); return; }
 		msg = g.getCarNamed(carName).nickname+" "+msg;
 		if(g.mode=="battle" || g.mode=="race")	g.inform (msg,1);
 		g.getCarNamed(carName).updateHealth(0f);
@@ -463,8 +465,8 @@ public class NetCar : Photon.MonoBehaviour
 		Car carKiller = g.getCarNamed(carNameKiller);
 		Car carKilled = g.getCarNamed(carNameKilled);
 		
-		if(!carKiller){ 
-			Debug.Log ("RPCnewKill:Warning:  a car is missing! -> "+carKiller); 
+		if(!carKiller || !carKilled){ 
+			Debug.Log ("RPCnewKill:Warning:  a car is missing! -> "+carKiller+":"+carKilled); 
 			return; 
 		}
 		

@@ -59,7 +59,7 @@ public class phpLogin : MonoBehaviour
 	 */
 	public static int honorPoints = 0;//user score
 	public static int initXP = 0;
-	public static string phpPath = "http://gamestudio.example/games/" + Game.title + "/php/";
+	public static string phpPath = "https://gamestudio.example/games/" + Game.title + "/php/";
 	public static string URL_playerUpdate = phpPath + "playerUpdate.php";
 	public static string URL_getLeaders= phpPath + "getLeaders.php";
 	public static string URL_getRank= phpPath + "getRank.php";
@@ -283,6 +283,7 @@ public class phpLogin : MonoBehaviour
 		if (www.error != null || www.text == "dberror")
 		{			
 			formText = www.error + "\n ERROR! (Sorry) Email support at: support@gamestudio.example\nOr Play as a Guest!";
+			www.Dispose();
 		} else
 		{
 
@@ -304,6 +305,7 @@ public class phpLogin : MonoBehaviour
 					
 					updateXPstats();
 					
+					www.Dispose();
 					yield return true;
 					yield break;
 				} else {
@@ -343,6 +345,7 @@ public class phpLogin : MonoBehaviour
 
 				logged = true;
 				isGuest = false;
+				Game.login = formLogin;
 				
 				updateXPstats();
 				
@@ -440,7 +443,7 @@ public class phpLogin : MonoBehaviour
 		if (www.error != null || www.text == "dberror")
 		{			
 			print(www.error);
-			//DO NOTHING
+			www.Dispose();
 		}
 		else {
 			string webdata = www.text;
