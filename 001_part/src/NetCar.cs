@@ -371,6 +371,7 @@ public class NetCar : Photon.MonoBehaviour
 		}
 		
 		Car winningCar = g.getCarNamed(winningCarName);
+		if(!winningCar){ Debug.Log ("RPCflagWon:Warning:  a car is missing! -> "+winningCarName); return; }
 		if(winningCar==g.player){
 			print("WARNING: receiving RPCflagWon, but i am the winner!  ABORTing");
 			return;
