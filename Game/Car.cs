@@ -1,8 +1,6 @@
-using Boo.Lang.Runtime;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class Car : MonoBehaviour
@@ -292,22 +290,22 @@ public class Car : MonoBehaviour
 		{
 			Screen.lockCursor = true;
 		}
-		sound = (SoundController)((Component)transform).GetComponent(typeof(SoundController));
-		if (!(bool)sound) 
+		sound = (SoundController)transform.GetComponent(typeof(SoundController));
+		if (!sound) 
 		{
 			MonoBehaviour.print("Car WARNING: No SoundController attached!");
 		}
 		
-		if (((bool)sound)&&isInCar) { sound.init(); MonoBehaviour.print("Sound inited!"); }
+		if (sound&&isInCar) { sound.init(); MonoBehaviour.print("Sound inited!"); }
 		else MonoBehaviour.print("Sound ignored!");
 		MonoBehaviour.print("-------------------------------");
-		if ((bool)tf.FindChild("gun")) gun = (Gun)((Component)tf.FindChild("gun")).GetComponent(typeof(Gun));
+		if (tf.FindChild("gun")) gun = (Gun)tf.FindChild("gun").GetComponent(typeof(Gun));
 		proxyVis = tf.FindChild("proxyVis");
 		showChildren(proxyVis, false);
 		carVis = tf.FindChild("Body");
 		showChildren(carVis, true);
 		if(!carVis) MonoBehaviour.print("WARNING:  Car lacks a 'Body' - (no LOD swapping)");
-		if (isPlayer&&(bool)g) 
+		if (isPlayer&&g) 
 		{
 			string groundType = g.groundType;
 			switch (groundType)
@@ -330,8 +328,8 @@ public class Car : MonoBehaviour
 		// TURBO METER
 		if(isPlayer||isPickUp)
 		{
-			if (!turboMeter&&carCam!=null&&(bool)((Component)carCam).transform.FindChild("speedometer"))
-				turboMeter = ((Component)((Component)((Component)((Component)carCam).transform.FindChild("speedometer")).transform.FindChild("Turbometer")).transform.FindChild("TurbometerBubbles")).gameObject;
+			if (!turboMeter&&carCam!=null&&carCam.transform.FindChild("speedometer"))
+				turboMeter = carCam.transform.FindChild("speedometer").FindChild("Turbometer").FindChild("TurbometerBubbles").gameObject;
 			if (type=="boat")
 			{
 				Vector3 gravity = Physics.gravity;
@@ -341,14 +339,14 @@ public class Car : MonoBehaviour
 				Physics.gravity=(gravity);
 			}
 		}
-		if ((bool)tf.FindChild("wakeSprayL")) 
+		if (tf.FindChild("wakeSprayL")) 
 		{
-			wakeSprayL =((Component)tf.FindChild("wakeSprayL")).gameObject;
-			wakeSprayR = ((Component)tf.FindChild("wakeSprayR")).gameObject;
+			wakeSprayL =tf.FindChild("wakeSprayL").gameObject;
+			wakeSprayR = tf.FindChild("wakeSprayR").gameObject;
 		}
 		if (this.tf.FindChild("HealthBar")!=null) 
 		{
-			healthBar = ((Component)this.tf.FindChild("HealthBar")).gameObject;
+			healthBar = this.tf.FindChild("HealthBar").gameObject;
 			healthBarGreenTF = healthBar.transform.FindChild("HealthGreen");
 		}
 	}
@@ -357,24 +355,24 @@ public class Car : MonoBehaviour
 		if ((isPlayer)&&(rb!=null)) rb.collisionDetectionMode = CollisionDetectionMode.Continuous;
 		snd = ((AudioSource)this.gameObject.AddComponent(typeof(AudioSource)));
 		sndBoost = ((AudioSource)this.gameObject.AddComponent(typeof(AudioSource)));
-		if ((bool)g&&(bool)g.water)
+		if (g&&g.water)
 		{
 			waterY=g.water.transform.position.y;
 			if(type=="boat") waterY+=0.4f;
 		}
 		Wheels = new UnityEngine.GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
 		if (TurboDust!=null) showChildren(TurboDust, false);
-		if (((Component)this.tf.FindChild("HeadlightL")))
+		if (this.tf.FindChild("HeadlightL"))
 		{
-			((Behaviour)((Component)this.tf.FindChild("HeadlightL")).light).enabled = true;
-			((Behaviour)((Component)this.tf.FindChild("HeadlightR")).light).enabled = true;
+			this.tf.FindChild("HeadlightL").light.enabled = true;
+			this.tf.FindChild("HeadlightR").light.enabled = true;
 			//if enemy, turn off 1 head light
 			if(!isPlayer)
 			{
-				((Behaviour)((Component)this.tf.FindChild("HeadlightR")).light).enabled = false;
-				Vector3 headlightPos=((Component)((Component)tf.FindChild("HeadlightL")).light).transform.localPosition;
+				this.tf.FindChild("HeadlightR").light.enabled = false;
+				Vector3 headlightPos=tf.FindChild("HeadlightL").light.transform.localPosition;
 				headlightPos.x = 0;
-				((Component)((Component)tf.FindChild("HeadlightL")).light).transform.localPosition=(headlightPos);
+				tf.FindChild("HeadlightL").light.transform.localPosition=(headlightPos);
 			}
 		}
 		string typeID=type;
@@ -398,22 +396,22 @@ public class Car : MonoBehaviour
 				
 				// wheels must already hold at least four slots for the tank setup.
 				wheels[0] = new Wheel();
-				wheels[0].collider = (WheelCollider)((Component)tf.FindChild("Collider_rolwheel_left_01")).GetComponent(typeof(WheelCollider));
+				wheels[0].collider = (WheelCollider)tf.FindChild("Collider_rolwheel_left_01").GetComponent(typeof(WheelCollider));
 				wheels[0].wheelGraphic = tf.FindChild("rolwheel_left_01");
 				wheels[0].tireGraphic = wheels[0].wheelGraphic;
 				
 				wheels[1] = new Wheel();
-				wheels[1].collider = (WheelCollider)((Component)tf.FindChild("Collider_rolwheel_right_01")).GetComponent(typeof(WheelCollider));
+				wheels[1].collider = (WheelCollider)tf.FindChild("Collider_rolwheel_right_01").GetComponent(typeof(WheelCollider));
 				wheels[1].wheelGraphic = tf.FindChild("rolwheel_right_01");
 				wheels[1].tireGraphic = wheels[1].wheelGraphic;
 				
 				wheels[2] = new Wheel();
-				wheels[2].collider = (WheelCollider)((Component)tf.FindChild("Collider_rolwheel_left_07")).GetComponent(typeof(WheelCollider));
+				wheels[2].collider = (WheelCollider)tf.FindChild("Collider_rolwheel_left_07").GetComponent(typeof(WheelCollider));
 				wheels[2].wheelGraphic = tf.FindChild("rolwheel_left_07");
 				wheels[2].tireGraphic = wheels[2].wheelGraphic;
 				
 				wheels[3] = new Wheel();
-				wheels[3].collider = (WheelCollider)((Component)tf.FindChild("Collider_rolwheel_right_07")).GetComponent(typeof(WheelCollider));
+				wheels[3].collider = (WheelCollider)tf.FindChild("Collider_rolwheel_right_07").GetComponent(typeof(WheelCollider));
 				wheels[3].wheelGraphic = tf.FindChild("rolwheel_right_07");
 				wheels[3].tireGraphic = wheels[3].wheelGraphic;
 				SetUpSkidmarks();
@@ -433,7 +431,7 @@ public class Car : MonoBehaviour
 				throttleCoef*=0.9f+g.unlockLevel*0.05f;
 				GameObject[] waterTriggers=GameObject.FindGameObjectsWithTag("water");
 				foreach(GameObject obj in waterTriggers)
-					Physics.IgnoreCollision(((Component)this.transform.FindChild("proxy")).collider,obj.collider);
+					Physics.IgnoreCollision(this.transform.FindChild("proxy").collider,obj.collider);
 				break;
 			}
 			default:
@@ -477,10 +475,10 @@ public class Car : MonoBehaviour
 	}
 	public virtual Transform dupTrans ( Transform origTF ) 
 	{
-		Transform transform=new GameObject().transform;
-		transform.position=(origTF.position);
-		transform.rotation=(origTF.rotation);
-		return transform;
+		Transform dupTF=new GameObject().transform;
+		dupTF.position=(origTF.position);
+		dupTF.rotation=(origTF.rotation);
+		return dupTF;
 	}
 	public virtual void insertPlayer (  ) 
 	{
@@ -508,16 +506,16 @@ public class Car : MonoBehaviour
 		for (int index = 0; index < obj.transform.GetChildCount(); index++)
 		{
 			Transform childTF = obj.transform.GetChild(index);
-			if ((bool)((Component)childTF).renderer)
+			if (childTF.renderer)
 			{
-				((Component)childTF).renderer.enabled = @bool;
+				childTF.renderer.enabled = @bool;
 			}
 			for (int subIndex = 0; subIndex < childTF.GetChildCount(); subIndex++)
 			{
 				Transform grandChildTF = childTF.GetChild(subIndex);
-				if ((bool)((Component)grandChildTF).renderer)
+				if (grandChildTF.renderer)
 				{
-					((Component)grandChildTF).renderer.enabled = @bool;
+					grandChildTF.renderer.enabled = @bool;
 				}
 			}
 		}
@@ -531,23 +529,23 @@ public class Car : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)((Component)obj).renderer)
+		if (obj.renderer)
 		{
-			((Component)obj).renderer.enabled = @bool;
+			obj.renderer.enabled = @bool;
 		}
 		for (int index = 0; index < obj.GetChildCount(); index++)
 		{
 			Transform child = obj.GetChild(index);
-			if ((bool)((Component)child).renderer)
+			if (child.renderer)
 			{
-				((Component)child).renderer.enabled = @bool;
+				child.renderer.enabled = @bool;
 			}
 			for (int subIndex = 0; subIndex < child.GetChildCount(); subIndex++)
 			{
 				Transform grandChild = child.GetChild(subIndex);
-				if ((bool)((Component)grandChild).renderer)
+				if (grandChild.renderer)
 				{
-					((Component)grandChild).renderer.enabled = @bool;
+					grandChild.renderer.enabled = @bool;
 				}
 			}
 		}
@@ -582,7 +580,7 @@ public class Car : MonoBehaviour
 		{
 			// Materials are loaded by name as "car" + carTypeNum + team, for example "car3red".
 			MeshRenderer renderer = array[index];
-			((Renderer)renderer).material = ((Material)Resources.Load("car" + carTypeNum + newTeamName));
+			renderer.material = ((Material)Resources.Load("car" + carTypeNum + newTeamName));
 		}
 		nametag.assignTeam(teamName);
 		if(!isPlayer)isEnemy=teamName!=g.player.teamName;
@@ -591,12 +589,12 @@ public class Car : MonoBehaviour
 	public virtual void initPos (  ) 
 	{
 		MonoBehaviour.print("initPos");
-		Transform transform = new GameObject().transform;
+		Transform spawnTF = new GameObject().transform;
 		if (GameObject.Find("dbcarpos"))
 		{
 			dbMode = true;
-			((Component)transform).transform.position = GameObject.Find("dbcarpos").transform.position;
-			((Component)transform).transform.rotation = GameObject.Find("dbcarpos").transform.rotation;
+			spawnTF.position = GameObject.Find("dbcarpos").transform.position;
+			spawnTF.rotation = GameObject.Find("dbcarpos").transform.rotation;
 		}
 		else if (Game.multiplayerMode == "arena")
 		{
@@ -605,7 +603,7 @@ public class Car : MonoBehaviour
 				MonoBehaviour.print("initPos:WARNING:  no spawnPos_" + teamName + " found!  (ABORT)");
 				return;
 			}
-			transform = GameObject.Find("spawnPos_" + teamName).transform;
+			spawnTF = GameObject.Find("spawnPos_" + teamName).transform;
 		}
 		else
 		{
@@ -613,17 +611,17 @@ public class Car : MonoBehaviour
 			// A zero raceStartPos means "unset", so the first path point is used.
 			if(raceStartPos!=new Vector3(0,0,0))
 			{
-				transform.position=raceStartPos;
+				spawnTF.position=raceStartPos;
 				MonoBehaviour.print("initPos: raceStartPos=" +raceStartPos);
 			}
-			else{transform.position=point.position;MonoBehaviour.print("USING POINT position");}
-			transform.rotation=point.rotation;
-			MonoBehaviour.print("spawnPos="+transform.position);
+			else{spawnTF.position=point.position;MonoBehaviour.print("USING POINT position");}
+			spawnTF.rotation=point.rotation;
+			MonoBehaviour.print("spawnPos="+spawnTF.position);
 		}
-		if ((bool)transform)
+		if (spawnTF)
 		{
-			tf.position = transform.position;
-			tf.rotation = transform.rotation;
+			tf.position = spawnTF.position;
+			tf.rotation = spawnTF.rotation;
 			startTrans=dupTrans(tf);
 			if (!isPlayer)
 			{
@@ -642,24 +640,24 @@ public class Car : MonoBehaviour
     public virtual void SetupWheelFrictionCurve (  ) 
 	{
         wfc = new WheelFrictionCurve();
-        wfc.extremumSlip = (float)extremumSlip;
-        wfc.extremumValue = (float)extremumValue;
-        wfc.asymptoteSlip = (float)asymptoteSlip;
-        wfc.asymptoteValue = (float)asymptoteValue;
-        wfc.stiffness = (float)stiffness;
+        wfc.extremumSlip = extremumSlip;
+        wfc.extremumValue = extremumValue;
+        wfc.asymptoteSlip = asymptoteSlip;
+        wfc.asymptoteValue = asymptoteValue;
+        wfc.stiffness = stiffness;
     }
 	public virtual Wheel SetupWheel ( Transform wheelTransform,bool  isFrontWheel ) 
 	{
 		Wheel wheel = new Wheel();
 		GameObject go = null;
 		WheelCollider collider = null;
-		if ((bool)wheelCollider)
+		if (wheelCollider)
 		{
 			go = new UnityEngine.GameObject(wheelTransform.name + " Collider");
-			go.transform.parent = ((Component)rb).transform;
+			go.transform.parent = rb.transform;
 			go.transform.position = wheelTransform.position;
 			go.transform.rotation = wheelTransform.rotation;
-			collider = ((object)((WheelCollider)go.AddComponent(typeof(WheelCollider))) as WheelCollider);
+			collider = (WheelCollider)go.AddComponent(typeof(WheelCollider));
 			collider.suspensionSpring = wheelCollider.suspensionSpring;
 			collider.mass = wheelCollider.mass;
 			collider.radius = wheelCollider.radius;
@@ -673,9 +671,9 @@ public class Car : MonoBehaviour
 		{
 			go = new UnityEngine.GameObject(wheelTransform.name + " Collider");
 			go.transform.position = wheelTransform.position;
-			go.transform.parent = ((Component)rb).transform;
+			go.transform.parent = rb.transform;
 			go.transform.rotation = wheelTransform.rotation;
-			collider = ((object)((WheelCollider)go.AddComponent(typeof(WheelCollider))) as WheelCollider);
+			collider = (WheelCollider)go.AddComponent(typeof(WheelCollider));
 			collider.suspensionDistance = suspensionRange;
 			JointSpring jointSpring = collider.suspensionSpring;
 			if (isFrontWheel) jointSpring.spring = suspensionSpringFront; 
@@ -695,22 +693,22 @@ public class Car : MonoBehaviour
 			if (carTypeNum == 2 || carTypeNum == 5)
 			{
 				wheel.collider.radius=0.1f;
-				wheel.collider.mass=(float)100;
+				wheel.collider.mass=100;
 				Vector3 center = wheel.collider.center;
 				center.y = 0.7F;
 				wheel.collider.center=(center);
-				wheel.collider.suspensionDistance=(float)2;
-				if(carTypeNum==2)wheel.collider.suspensionDistance=(float)1.5;
+				wheel.collider.suspensionDistance=2;
+				if(carTypeNum==2)wheel.collider.suspensionDistance=1.5f;
 			}
 		}
 		wheel.wheelGraphic = wheelTransform;
-		if (((Component)wheelTransform).GetComponentsInChildren(typeof(Transform)).Length>1)
+		if (wheelTransform.GetComponentsInChildren(typeof(Transform)).Length>1)
 		{
 			// Index 0 of GetComponentsInChildren is the wheel itself, so index 1 is its first
 			// nested transform.
-			wheel.tireGraphic=((Transform)((Component)wheelTransform).GetComponentsInChildren(typeof(Transform))[1]);
+			wheel.tireGraphic=(Transform)wheelTransform.GetComponentsInChildren(typeof(Transform))[1];
 		}
-		if(type!="car" && wheel.tireGraphic!=null) ((Component)wheel.tireGraphic).renderer.enabled=false;
+		if(type!="car" && wheel.tireGraphic!=null) wheel.tireGraphic.renderer.enabled=false;
 		// Front wheels are reparented under a steer column, so steering turns the column while the
 		// tire spins inside it.
 		if (isFrontWheel)
@@ -762,10 +760,10 @@ public class Car : MonoBehaviour
 		// Only the player leaves skid marks. The prefab is cloned so each car owns its own
 		// instance.
 		if(!isPlayer)skidmarks=null;
-		else if ((bool)skidmarks)
+		else if (skidmarks)
 		{
 			skidmarks = (Skidmarks)Instantiate(skidmarks, new Vector3(0, 0, 0), Quaternion.identity);
-			skidSmoke = (ParticleEmitter)((Component)skidmarks).GetComponentInChildren(typeof(ParticleEmitter));
+			skidSmoke = (ParticleEmitter)skidmarks.GetComponentInChildren(typeof(ParticleEmitter));
 			// One timer slot per wheel, so more than four wheels would overrun it.
 			skidmarkTime = new float[4];
 			float[] array = skidmarkTime;
@@ -851,7 +849,7 @@ public class Car : MonoBehaviour
 			}
 		}
 		// No tires fly off while the car is underwater.
-		if ((!Convert.ToBoolean( RuntimeServices.EqualityOperator(Wheels, null)))&&Wheels.Length!=0&&(carTypeNum>0)&&isUnderWater==0)
+		if (Wheels!=null&&Wheels.Length!=0&&(carTypeNum>0)&&isUnderWater==0)
 		{
 			GameObject[] array = (Wheels as GameObject[]);
 			for (int i = 0; i < array.Length; i++)
@@ -877,16 +875,16 @@ public class Car : MonoBehaviour
 		if(healthBar != null)showChildren(healthBar,@bool);
 		if ( carTypeNum > 0 ) 
 		{
-			if(gun!=null)((Component)gun).gameObject.active=@bool;
+			if(gun!=null)gun.gameObject.active=@bool;
 			if(TurboDust!=null&&!@bool)showChildren(TurboDust, false);
 			//no wheels for enemy pickup
-			if (!Convert.ToBoolean( RuntimeServices.EqualityOperator(wheels, null))&&wheels.Length!=0)
+			if (wheels!=null&&wheels.Length!=0)
 			{
 				Wheel[] array = wheels;
 				for (int i = 0; i < array.Length; i++)
 				{
 					Wheel wheel = array[i];
-					((Component)wheel.tireGraphic).gameObject.active = @bool;
+					wheel.tireGraphic.gameObject.active = @bool;
 				}
 			}
 		}
@@ -910,7 +908,7 @@ public class Car : MonoBehaviour
 		rb.angularVelocity = Vector3.zero;
 		// Respawn objects must be named respawn1, respawn2 and so on without gaps. The scan stops
 		// at the first missing number or at 999.
-		if ((bool)GameObject.Find("respawn1"))
+		if (GameObject.Find("respawn1"))
 		{
 			int index = 1;
 			while (true)
@@ -920,7 +918,7 @@ public class Car : MonoBehaviour
 					break;
 				}
 				GameObject respawnObj = GameObject.Find("respawn" + index);
-				if ((bool)respawnObj)
+				if (respawnObj)
 				{
 					if (respawnObj != prevRespawnObj)
 					{
@@ -955,7 +953,7 @@ public class Car : MonoBehaviour
 	}
 	public virtual void resetToTrack (  ) 
 	{
-		if ((bool)rb)
+		if (rb)
 		{
 			rb.velocity = (Vector3.zero);
 			rb.angularVelocity = (Vector3.zero);
@@ -1161,7 +1159,7 @@ public class Car : MonoBehaviour
 						
 						// Dividing by π maps the bearing to the goal point into -1..1. A point
 						// straight to the right gives 0.5, which is steer 2 with enemySteerCoef 4.
-						goalAngle = Mathf.Atan2(relativePoint.x, relativePoint.z) / 3.14159274F;
+						goalAngle = Mathf.Atan2(relativePoint.x, relativePoint.z) / Mathf.PI;
 						
 						steer = goalAngle * enemySteerCoef;
 						// Sharper turns cut enemy throttle. With goalAngle 0.5 the coefficient
@@ -1301,7 +1299,7 @@ public class Car : MonoBehaviour
 							else
 							{
 								Vector3 localPosition = this.turboMeter.transform.localPosition;
-								localPosition.z = (float)turboMeterZ - turboJuice / 100 * turboMeterZ;
+								localPosition.z = turboMeterZ - turboJuice / 100 * turboMeterZ;
 								turboMeter.transform.localPosition=(localPosition);
 							}
 						}
@@ -1412,17 +1410,17 @@ public class Car : MonoBehaviour
 		// frozen.
 		addHealth(-100);
 		if(isPlayer&&!string.IsNullOrEmpty(Game.multiplayerMode)&&carTypeNum>0 && (this.GetComponent("NetCar")))
-			((GameObject)this.gameObject).SendMessage("netSelfDestruct",(msg));
+			gameObject.SendMessage("netSelfDestruct",msg);
 	}
 	//*************************************
 	//++++++ PHYSICS TICK +++++++
 	//********************************************************
 	public virtual void FixedUpdate (  ) 
 	{
-		if(g==null || !((bool)(Camera.main)) ||g.paused) return;
-		if(((Component)Camera.main).transform.InverseTransformPoint(tf.position).z>0)isInFront=true;
+		if(g==null || !Camera.main ||g.paused) return;
+		if(Camera.main.transform.InverseTransformPoint(tf.position).z>0)isInFront=true;
 		else isInFront=false;
-		distToCam=Vector3.Distance(tf.position,((Component)Camera.main).transform.position);
+		distToCam=Vector3.Distance(tf.position,Camera.main.transform.position);
 		if (carTypeNum<1) return;
 		//optimize back/side cars
 		if(!isPlayer)
@@ -1652,7 +1650,7 @@ public class Car : MonoBehaviour
 				}
 				wfc.stiffness = 0.5f;
 				// The one-time 2% speed cut applies only to "s" or freeze, not to "x".
-				if ((!Input.GetKey("x"))&&(bool)rb)
+				if ((!Input.GetKey("x"))&&rb)
 					rb.velocity = (rb.velocity * 0.98f);
 				Wheel[] array = wheels;
 				for (int i = 0; i < array.Length; i++)
@@ -1725,11 +1723,11 @@ public class Car : MonoBehaviour
 			{
 				if(type!="tank")
 				{
-					wheel.wheelGraphic.localPosition = ((Component)collider).transform.up * (wheelRadius + ((Component)collider).transform.InverseTransformPoint(hit.point).y);
+					wheel.wheelGraphic.localPosition = collider.transform.up * (wheelRadius + collider.transform.InverseTransformPoint(hit.point).y);
 				}
 				wheel.wheelVelo = rb.GetPointVelocity(hit.point);
 				wheel.groundSpeed = wheel.wheelGraphic.InverseTransformDirection(wheel.wheelVelo);
-				if ((bool)skidmarks && distToCam<300)
+				if (skidmarks && distToCam<300)
 				{
 					// Skid work for a wheel waits until at least 0.02 seconds have built up,
 					// unless that wheel has no open skid mark.
@@ -1808,14 +1806,14 @@ public class Car : MonoBehaviour
 				if(type!="tank")
 				{
 					// An airborne wheel graphic hangs the full suspensionRange below its collider.
-					Vector3 position = ((Component)collider).transform.position + -((Component)collider).transform.up * suspensionRange;
+					Vector3 position = collider.transform.position + -collider.transform.up * suspensionRange;
 					wheel.wheelGraphic.position = (position);
 				}	
 				// Airborne wheel spin decays by 10% per frame. Driven wheels also stop at once
 				// under full forward throttle (1 - throttle = 0), and under full reverse they keep
 				// decaying by 10%, since the factor becomes 1.8 × …, wait
 				if (wheel.steerWheel) wheel.wheelVelo *= 0.9f; else wheel.wheelVelo *= 0.9f * (1 - throttle);
-				if ((bool)skidmarks) wheel.lastSkidmark = -1;
+				if (skidmarks) wheel.lastSkidmark = -1;
 			}
 			if (wheel.steerWheel)
 			{
@@ -1824,11 +1822,11 @@ public class Car : MonoBehaviour
 				wheel.wheelGraphic.parent.localEulerAngles = eulerAngles;
 				// Turns ground speed into tire spin in degrees: speed ÷ radius gives radians per
 				// second.
-				wheel.tireGraphic.Rotate(Vector3.right * (wheel.groundSpeed.z / wheelRadius) * Time.deltaTime * (180f / 3.14159274f));
+				wheel.tireGraphic.Rotate(Vector3.right * (wheel.groundSpeed.z / wheelRadius) * Time.deltaTime * Mathf.Rad2Deg);
 			}
 			else if (!handbrake && wheel.driveWheel)
 			{
-				wheel.tireGraphic.Rotate(Vector3.right * (wheel.groundSpeed.z / wheelRadius) * Time.deltaTime * (180f / 3.14159274f));
+				wheel.tireGraphic.Rotate(Vector3.right * (wheel.groundSpeed.z / wheelRadius) * Time.deltaTime * Mathf.Rad2Deg);
 			}
 		}
 	}
@@ -1843,16 +1841,16 @@ public class Car : MonoBehaviour
 			WakeSeg segment = ((WakeSeg)Instantiate(wakeSeg, tf.position,tf.rotation));
 			segment.setParent(this);
 			//snap to waterY
-			Vector3 segmentPos = ((Component)segment).transform.position;
+			Vector3 segmentPos = segment.transform.position;
 			segmentPos.y = g.water.transform.position.y + 0.2f;
-			((Component)segment).transform.position=segmentPos;
+			segment.transform.position=segmentPos;
 			//zero out x,z
-			Quaternion localRotation=((Component)segment).transform.localRotation;
+			Quaternion localRotation=segment.transform.localRotation;
 			localRotation.x=0;
-			((Component)segment).transform.localRotation=(localRotation);
-			localRotation=((Component)segment).transform.localRotation;
+			segment.transform.localRotation=(localRotation);
+			localRotation=segment.transform.localRotation;
 			localRotation.z=0;
-			((Component)segment).transform.localRotation=(localRotation);
+			segment.transform.localRotation=(localRotation);
 			prevWakeSegPos = tf.position;
 		}
 		//WAKESPRAY
@@ -2019,7 +2017,7 @@ public class Car : MonoBehaviour
 			if (relativeVelocity.z < 0 && throttle > 0 || relativeVelocity.z > 0 && throttle < 0) steer = -steer;
 		}
 		//calculate turn angle corresponding to ackermann angle
-		float turnRadius = 3f / Mathf.Sin((90 - steer * 30) * (Mathf.PI / 180));
+		float turnRadius = 3f / Mathf.Sin((90 - steer * 30) * Mathf.Deg2Rad);
 		float speedTurn = EvaluateSpeedToTurn(rb.velocity.magnitude);
 		// turnAngle is in radians per second and is capped by the speed-based limit. At forward
 		// speed 28 with steer 1, (28 + 2) / 3.46 ≈ 8.7 is clipped to ±speedTurn/10, for example
@@ -2041,7 +2039,7 @@ public class Car : MonoBehaviour
 			{
 				turnAngle=turnAngle*0.4f;
 			}
-			tf.RotateAround(tf.position + tf.right * turnRadius * steer, tf.up, turnAngle * (float)(180 / Mathf.PI) * Time.deltaTime * steer);
+			tf.RotateAround(tf.position + tf.right * turnRadius * steer, tf.up, turnAngle * Mathf.Rad2Deg * Time.deltaTime * steer);
 		}
 	}
 	/// <summary>
@@ -2133,7 +2131,7 @@ public class Car : MonoBehaviour
 		if(isPlayer)
 		{
 			if(countdownFreeroamActive) return;
-			if (((Component) col).name == "ResetCube")
+			if (col.name == "ResetCube")
 			{
 				string wrongWayMsg = "WRONG WAY!";
 				// The wrong-way message is not repeated while it is still the last one shown.
@@ -2141,7 +2139,7 @@ public class Car : MonoBehaviour
 				addHealth(-100);
 			}
 		}
-		if (((Component) col).name == "FinishBox")
+		if (col.name == "FinishBox")
 		{
 			if(g.totalLaps>1)
 			{
@@ -2168,13 +2166,13 @@ public class Car : MonoBehaviour
 		}
 		if(Game.multiplayerMode=="arena" && isPlayer && isActive && type!="jet")
 		{
-			if(((Component) col).name == "flag-" + enemyTeamName)
+			if(col.name == "flag-" + enemyTeamName)
 			{
-				StartCoroutine (grabFlag((Flag) ((Component) col).gameObject.GetComponent(typeof(Flag))));
+				StartCoroutine (grabFlag((Flag) col.gameObject.GetComponent(typeof(Flag))));
 			}
-			else if(((Component) col).name == "baseTrig-" + teamName)
+			else if(col.name == "baseTrig-" + teamName)
 			{
-				StartCoroutine (captureFlag(((Component) col).gameObject.transform.parent.gameObject));
+				StartCoroutine (captureFlag(col.gameObject.transform.parent.gameObject));
 			}
 		}
 	}
@@ -2237,7 +2235,7 @@ public class Car : MonoBehaviour
 	public virtual void updatePathPos()
 	{
 		// The goal point stays 5 points ahead of the current one.
-		if(RuntimeServices.EqualityOperator(Game.paths, null)) return;
+		if(Game.paths==null) return;
 		UnityScript.Lang.Array arr = Game.paths.points;
 		int newPathNum=getPathNum();
 		if(pCurPathNum!=newPathNum)//increase path

@@ -1,18 +1,6 @@
-// Stand-in for the engine's UnityScript runtime: Boo.Lang.Runtime.RuntimeServices and
-// UnityScript.Lang.Array, with the members the scripts call.
+// Stand-in for the engine's UnityScript runtime: UnityScript.Lang.Array, with the members the
+// scripts call.
 using System.Collections.Generic;
-
-namespace Boo.Lang.Runtime
-{
-	public static class RuntimeServices
-	{
-		public static bool EqualityOperator(object a, object b)
-		{
-			if (a is UnityEngine.Object || b is UnityEngine.Object) return (UnityEngine.Object)a == (UnityEngine.Object)b;
-			return Equals(a, b);
-		}
-	}
-}
 
 namespace UnityScript.Lang
 {
