@@ -83,7 +83,7 @@ public class Car : MonoBehaviour
     private AudioSource sndBoost = null;
     public Rigidbody BlastTire;
     public GameObject[] blastObjs;
-    private object[] Wheels = new object[] { };
+    private GameObject[] wheelObjs = new GameObject[] { };
     public GameObject fx_splash;
     public GameObject fx_explode;
     public GameObject fx_spark;
@@ -236,46 +236,7 @@ public class Car : MonoBehaviour
 	public Vector3 raceStartPos = new Vector3(0,0,0);
     [HideInInspector]
     public Nametag nametag = null;
-    public Car()
-    {
-        maxDistToTrack = Game.maxDistToTrack;
-        relativeVelocity = UnityEngine.Vector3.zero;
-        wheelRadius = 0.4F;
-        suspensionRange = 0.1F;
-        suspensionDamper = 50.0F;
-        suspensionSpringFront = 18500.0F;
-        suspensionSpringRear = 9000.0F;
-        wheelGraphicPosLerpCoef = 1.0F;
-        extremumSlip = 1;
-        extremumValue = 50;
-        asymptoteSlip = 2;
-        asymptoteValue = 25;
-        stiffness = 0.5F;
-        maxAngVel = 2.0F;
-        maxAng = 45;
-        handBrakeAngSlipCoef = 1.3F;
-        handBrakeForwardThrottleCoef = 0.6F;
-        throttle = 0.0F;
-        steer = 0.0F;
-        numberOfGears = 5;
-        maximumTurn = 15;
-        minimumTurn = 10;
-        resetTime = 5.0F;
-        handbrakeXDragFactor = 0.5F;
-        initialDragMultiplierX = 10.0F;
-        handbrakeTimer = 1.0F;
-        skidThresh = 20;
-        skidmarksThresh = 15;
-        wallFrictCoef = 0.98F;
-        prevWakeSegPos = UnityEngine.Vector3.zero;
-        teamName = string.Empty;
-        enemyTeamName = string.Empty;
-        nameID = "Guest";
-        nickname = "Unnamed";
-        secsSinceKilled = 100F;
-        raceStartPos = new UnityEngine.Vector3(0, 0, 0);
-    }
-	public virtual new void Awake (  ) 
+	public virtual void Awake (  ) 
 	{
 		g = (Game)FindObjectOfType(typeof(Game));
 		tf = transform;
@@ -350,7 +311,7 @@ public class Car : MonoBehaviour
 			healthBarGreenTF = healthBar.transform.FindChild("HealthGreen");
 		}
 	}
-	public virtual new void Start (  ) 
+	public virtual void Start (  ) 
 	{
 		if ((isPlayer)&&(rb!=null)) rb.collisionDetectionMode = CollisionDetectionMode.Continuous;
 		snd = ((AudioSource)this.gameObject.AddComponent(typeof(AudioSource)));
@@ -360,7 +321,7 @@ public class Car : MonoBehaviour
 			waterY=g.water.transform.position.y;
 			if(type=="boat") waterY+=0.4f;
 		}
-		Wheels = new UnityEngine.GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
+		wheelObjs = new GameObject[] { WheelFL, WheelFR, WheelBL, WheelBR };
 		if (TurboDust!=null) showChildren(TurboDust, false);
 		if (this.tf.FindChild("HeadlightL"))
 		{
@@ -554,18 +515,14 @@ public class Car : MonoBehaviour
 	{
 		SetupWheelFrictionCurve();
 		int wheelIndex = 0;
-		Transform[] array = frontWheels;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Transform wheelTransform in frontWheels)
 		{
-			Transform go = array[i];
-			wheels[wheelIndex] = SetupWheel(go, true);
+			wheels[wheelIndex] = SetupWheel(wheelTransform, true);
 			wheelIndex++;
 		}
-		Transform[] array2 = rearWheels;
-		for (int j = 0; j < array2.Length; j++)
+		foreach (Transform wheelTransform in rearWheels)
 		{
-			Transform go2 = array2[j];
-			wheels[wheelIndex] = SetupWheel(go2, false);
+			wheels[wheelIndex] = SetupWheel(wheelTransform, false);
 			wheelIndex++;
 		}
 	}
@@ -575,11 +532,9 @@ public class Car : MonoBehaviour
 		teamName = newTeamName;
 		// Any team other than "blue" gets "blue" as its enemy.
 		if (teamName == "blue") enemyTeamName = "red"; else enemyTeamName = "blue";
-		MeshRenderer[] array = colorRenderers;
-		for (int index = 0; index < array.Length; index++)
+		foreach (MeshRenderer renderer in colorRenderers)
 		{
 			// Materials are loaded by name as "car" + carTypeNum + team, for example "car3red".
-			MeshRenderer renderer = array[index];
 			renderer.material = ((Material)Resources.Load("car" + carTypeNum + newTeamName));
 		}
 		nametag.assignTeam(teamName);
@@ -766,10 +721,9 @@ public class Car : MonoBehaviour
 			skidSmoke = (ParticleEmitter)skidmarks.GetComponentInChildren(typeof(ParticleEmitter));
 			// One timer slot per wheel, so more than four wheels would overrun it.
 			skidmarkTime = new float[4];
-			float[] array = skidmarkTime;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < skidmarkTime.Length; i++)
 			{
-				array[i] = 0f;
+				skidmarkTime[i] = 0f;
 			}
 		}
 	}
@@ -838,10 +792,8 @@ public class Car : MonoBehaviour
 		//ignore this for Garage mode
 		if (blastObjs!=null&&blastObjs.Length!=0&&(carTypeNum>0))
 		{
-			GameObject[] array = blastObjs;
-			for (int i = 0; i < array.Length; i++)
+			foreach (GameObject original in blastObjs)
 			{
-				GameObject original = array[i];
 				GameObject blastObj = (GameObject)Instantiate(original, tf.position + new Vector3(0, 1, 0) + UnityEngine.Random.onUnitSphere * 2, Quaternion.identity);
 				blastObj.rigidbody.AddForce((blastObj.transform.position - this.transform.position) * 900);
 				blastObj.rigidbody.AddForce(UnityEngine.Random.onUnitSphere * 1000);
@@ -849,12 +801,10 @@ public class Car : MonoBehaviour
 			}
 		}
 		// No tires fly off while the car is underwater.
-		if (Wheels!=null&&Wheels.Length!=0&&(carTypeNum>0)&&isUnderWater==0)
+		if (wheelObjs!=null&&wheelObjs.Length!=0&&(carTypeNum>0)&&isUnderWater==0)
 		{
-			GameObject[] array = (Wheels as GameObject[]);
-			for (int i = 0; i < array.Length; i++)
+			foreach (GameObject wheelObj in wheelObjs)
 			{
-				GameObject wheelObj = array[i];
 				Rigidbody rigidbody = ((Rigidbody)Instantiate(BlastTire, wheelObj.transform.position + new Vector3(0, 1, 0), Quaternion.identity));
 				rigidbody.AddForce((rigidbody.transform.position - this.transform.position) * 900);
 				rigidbody.AddForce(UnityEngine.Random.onUnitSphere * 1000);
@@ -880,10 +830,8 @@ public class Car : MonoBehaviour
 			//no wheels for enemy pickup
 			if (wheels!=null&&wheels.Length!=0)
 			{
-				Wheel[] array = wheels;
-				for (int i = 0; i < array.Length; i++)
+				foreach (Wheel wheel in wheels)
 				{
-					Wheel wheel = array[i];
 					wheel.tireGraphic.gameObject.active = @bool;
 				}
 			}
@@ -1511,10 +1459,8 @@ public class Car : MonoBehaviour
 					canDrive = false;
 					canSteer = true;
 					wheelsOnGround=0;
-					Wheel[] array = wheels;
-					for (int i = 0; i < array.Length; i++)
+					foreach (Wheel wheel in wheels)
 					{
-						Wheel wheel = array[i];
 						if (wheel.collider.isGrounded)
 						{
 							canDrive = true;
@@ -1652,10 +1598,8 @@ public class Car : MonoBehaviour
 				// The one-time 2% speed cut applies only to "s" or freeze, not to "x".
 				if ((!Input.GetKey("x"))&&rb)
 					rb.velocity = (rb.velocity * 0.98f);
-				Wheel[] array = wheels;
-				for (int i = 0; i < array.Length; i++)
+				foreach (Wheel wheel in wheels)
 				{
-					Wheel wheel = array[i];
 					wheel.collider.sidewaysFriction = wfc;
 				}
 			} 
@@ -1672,10 +1616,8 @@ public class Car : MonoBehaviour
 			// 2-second hold takes 2 seconds to recover.
 			StartCoroutine(StopHandbraking(Mathf.Min(5, Time.time - handbrakeTime)));
 			wfc.stiffness = stiffness;
-			Wheel[] array = wheels;
-			for (int i = 0; i < array.Length; i++)
+			foreach (Wheel wheel in wheels)
 			{
-				Wheel wheel = array[i];
 				wheel.collider.sidewaysFriction = wfc;
 			}
 		}
@@ -1710,10 +1652,8 @@ public class Car : MonoBehaviour
 	public virtual void UpdateWheelGraphics ( Vector3 relativeVelocity )
 	{
 		wheelCount=-1;
-		Wheel[] array = wheels;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Wheel wheel in wheels)
 		{
-			Wheel wheel = array[i];
 			wheelCount+=1;
 			// Tanks only animate the first two wheels.
 			if(type=="tank"&&wheelCount>1) return;
@@ -1809,9 +1749,9 @@ public class Car : MonoBehaviour
 					Vector3 position = collider.transform.position + -collider.transform.up * suspensionRange;
 					wheel.wheelGraphic.position = (position);
 				}	
-				// Airborne wheel spin decays by 10% per frame. Driven wheels also stop at once
-				// under full forward throttle (1 - throttle = 0), and under full reverse they keep
-				// decaying by 10%, since the factor becomes 1.8 × …, wait
+				// An airborne steer wheel's spin decays by 10% per frame. The others are scaled by
+				// 0.9 × (1 - throttle): they stop at once under full forward throttle and spin up
+				// by 80% per frame under full reverse.
 				if (wheel.steerWheel) wheel.wheelVelo *= 0.9f; else wheel.wheelVelo *= 0.9f * (1 - throttle);
 				if (skidmarks) wheel.lastSkidmark = -1;
 			}
