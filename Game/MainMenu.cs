@@ -186,10 +186,10 @@ public class MainMenu : MonoBehaviour {
 					
 
 					int carUpgrade=Game.getBaseCarUpgrade(Game.chosenCarNum,i);
-					int pU=PlayerPrefs.GetInt(key);
+					int curUpgrade=PlayerPrefs.GetInt(key);
 					// The stat level shown is the car's base value plus bought upgrades and
 					// indexes statsDots, so statsDots needs an entry for every reachable level.
-					curStat=carUpgrade + pU;
+					curStat=carUpgrade + curUpgrade;
 					
 					
 					Texture statDot = statsDots[curStat];
@@ -218,9 +218,9 @@ public class MainMenu : MonoBehaviour {
 					
 					p=new Rect(p.x+minusBtnPos.x,p.y+minusBtnPos.y,statsBtnMinusOV.width,statsBtnMinusOV.height);
 					
-					if(pU>0)
+					if(curUpgrade>0)
 						if(GUI.Button(p,"",minusStyle)) {
-							PlayerPrefs.SetInt(key,pU-1);
+							PlayerPrefs.SetInt(key,curUpgrade-1);
 							phpLogin.curMotorBucks+=previousCost;
 						}
 					
@@ -229,7 +229,7 @@ public class MainMenu : MonoBehaviour {
 					// Buying needs enough bucks and a stat below the per-stat maximum.
 					if(phpLogin.curMotorBucks>=cost && curStat<Game.maxUpgradeLevelPerStat)
 						if(GUI.Button(p,"",plusStyle)) {
-							PlayerPrefs.SetInt(key,pU+1);
+							PlayerPrefs.SetInt(key,curUpgrade+1);
 							phpLogin.curMotorBucks-=cost;
 							
 						}
@@ -377,14 +377,12 @@ public class MainMenu : MonoBehaviour {
 		}
 		if(menuMode=="leaders") {
 			GUI.skin.label.alignment=TextAnchor.UpperLeft;
-			int aX=0;
-			aX=logX;
 			GUILayout.BeginHorizontal();
 			
 			GUILayout.BeginVertical();
 			
 			GUILayout.BeginHorizontal();
-			GUILayout.Space(aX);
+			GUILayout.Space(logX);
 			GUILayout.Label("---- Top Players ----",GUILayout.Width(240));
 			GUILayout.Label("-- XP --",GUILayout.Width(80));
 			GUILayout.Label("-- LEVEL --",GUILayout.Width(100));
@@ -403,7 +401,7 @@ public class MainMenu : MonoBehaviour {
 					// Entries without a comma are skipped; otherwise field 0 is the name and field
 					// 1 the raw XP, which must parse as an integer.
 					if(s.Split(","[0]).Length>1) {
-						GUILayout.Space(aX);
+						GUILayout.Space(logX);
 						GUILayout.Label(i+". ",GUI.skin.customStyles[0],GUILayout.Width(30));
 						GUILayout.Label(s.Split(","[0])[0],GUI.skin.customStyles[0],GUILayout.Width(220));
 						GUILayout.Label(""+Mathf.FloorToInt(Game.xpCoef*int.Parse(s.Split(","[0])[1])),GUI.skin.customStyles[0],GUILayout.Width(110));
@@ -460,7 +458,7 @@ public class MainMenu : MonoBehaviour {
 		}
 		GUILayout.EndHorizontal(); 
 		GUILayout.Space(10);
-		int rC=0;
+		int joinableRoomCount=0;
 
 		
 		if(menuMode=="main") {
@@ -511,12 +509,12 @@ public class MainMenu : MonoBehaviour {
 				scrollPos=GUILayout.BeginScrollView(scrollPos);
 
 			}
-			foreach(RoomInfo gameObject in PhotonNetwork.GetRoomList()) {
-				if(!object.Equals(chosenMapName,gameObject.customProperties["levelName"])) continue;
+			foreach(RoomInfo room in PhotonNetwork.GetRoomList()) {
+				if(!object.Equals(chosenMapName,room.customProperties["levelName"])) continue;
 				
 				int racing=0;
-				if(gameObject.customProperties["countdownToRace"]!=null) {
-					racing=((int)gameObject.customProperties["countdownToRace"]);
+				if(room.customProperties["countdownToRace"]!=null) {
+					racing=((int)room.customProperties["countdownToRace"]);
 					// A countdown under 11 means the race is starting or running; such rooms are
 					// hidden entirely.
 					if(racing<11) continue;
@@ -525,12 +523,12 @@ public class MainMenu : MonoBehaviour {
 				GUILayout.BeginHorizontal();
 				int levelReq=0;
 				int netVersion=0;
-				if(gameObject.customProperties["netVersion"]!=null) {
-					netVersion=(int)gameObject.customProperties["netVersion"];
+				if(room.customProperties["netVersion"]!=null) {
+					netVersion=(int)room.customProperties["netVersion"];
 				}else netVersion=Game.netVersion;
 
-				if(gameObject.customProperties["levelReq"]!=null) {
-					levelReq=((int)gameObject.customProperties["levelReq"]);
+				if(room.customProperties["levelReq"]!=null) {
+					levelReq=((int)room.customProperties["levelReq"]);
 				}
 				string str="";
 				if(levelReq>0)
@@ -539,8 +537,8 @@ public class MainMenu : MonoBehaviour {
 
 				
 				if(racing>0) {
-					GUILayout.Label("\""+gameObject.name+"\"  "+"["+gameObject.customProperties["levelName"]+"]"+str+" "+gameObject.playerCount+"/"+gameObject.maxPlayers);
-					if(gameObject.playerCount>=gameObject.maxPlayers) {
+					GUILayout.Label("\""+room.name+"\"  "+"["+room.customProperties["levelName"]+"]"+str+" "+room.playerCount+"/"+room.maxPlayers);
+					if(room.playerCount>=room.maxPlayers) {
 						// Full rooms are listed only for admins or while there are at most 10
 						// rooms on the server.
 						if(pIsAdmin || PhotonNetwork.countOfRooms<=10)
@@ -551,29 +549,29 @@ public class MainMenu : MonoBehaviour {
 							GUILayout.Label("[RACING]",GUILayout.Width(100));
 						} else {
 							GUILayout.Label("[ Count: "+racing+" ]",GUILayout.Width(120));
-							rC++;
+							joinableRoomCount++;
 							if(GUILayout.Button("JOIN",GUILayout.Width(100))) {
 								pIsHost=false;
-								pRoomName=gameObject.name;
-								chosenMapName=(gameObject.customProperties["levelName"] as string);
+								pRoomName=room.name;
+								chosenMapName=(room.customProperties["levelName"] as string);
 								StartCoroutine(loadLevel("Garage"));
 							}
 						}
 					}
-				} else if(gameObject.playerCount>=gameObject.maxPlayers-2) {
+				} else if(room.playerCount>=room.maxPlayers-2) {
 					if(pIsAdmin || PhotonNetwork.countOfRooms<=10) {
-						GUILayout.Label("\""+gameObject.name+"\"  "+"["+gameObject.customProperties["levelName"]+"]"+str+" "+gameObject.playerCount+"/"+(gameObject.maxPlayers-2));
+						GUILayout.Label("\""+room.name+"\"  "+"["+room.customProperties["levelName"]+"]"+str+" "+room.playerCount+"/"+(room.maxPlayers-2));
 						GUILayout.Label("[FULL]",GUILayout.Width(100));
 					}
 				} else if(levelReq>phpLogin.curLevel || netVersion>Game.netVersion) {
 				} else {
-					GUILayout.Label("\""+gameObject.name+"\"  "+"["+gameObject.customProperties["levelName"]+"]"+str+" "+gameObject.playerCount+"/"+(gameObject.maxPlayers-2));
+					GUILayout.Label("\""+room.name+"\"  "+"["+room.customProperties["levelName"]+"]"+str+" "+room.playerCount+"/"+(room.maxPlayers-2));
 					
-					rC++;
+					joinableRoomCount++;
 					if(GUILayout.Button("JOIN",GUILayout.Width(100))) {
 						pIsHost=false;
-						pRoomName=gameObject.name;
-						chosenMapName=(gameObject.customProperties["levelName"] as string);
+						pRoomName=room.name;
+						chosenMapName=(room.customProperties["levelName"] as string);
 						if(Game.title=="MartianWars") {
 							loadChosenMap();
 						} else {
@@ -590,7 +588,7 @@ public class MainMenu : MonoBehaviour {
 			
 			// Only rooms that got a JOIN button are counted, so a list of only full, racing or
 			// filtered rooms still offers room creation next frame.
-			prevRoomCount=rC;
+			prevRoomCount=joinableRoomCount;
 		} else if(menuMode=="find") {
 			
 			
@@ -599,18 +597,18 @@ public class MainMenu : MonoBehaviour {
 			scrollPos=GUILayout.BeginScrollView(scrollPos);
 			
 			
-			foreach(RoomInfo gameObject in PhotonNetwork.GetRoomList()) {
-				int dead=0;
+			foreach(RoomInfo room in PhotonNetwork.GetRoomList()) {
+				int levelReq=0;
 				int netVersion=0;
-				if(gameObject.customProperties["netVersion"]!=null) {
-					netVersion=(int)gameObject.customProperties["netVersion"];
+				if(room.customProperties["netVersion"]!=null) {
+					netVersion=(int)room.customProperties["netVersion"];
 				}else netVersion=Game.netVersion;
-				if(dead>phpLogin.curLevel || netVersion>Game.netVersion)
+				if(levelReq>phpLogin.curLevel || netVersion>Game.netVersion)
 					continue;
 				
 				GUILayout.BeginVertical();
 				
-				string nicks=gameObject.customProperties["roomNicknames"] as string;
+				string nicks=room.customProperties["roomNicknames"] as string;
 				if(nicks!=null) {
 					string[] names=nicks.Split(",".ToCharArray());
 					foreach(string s in names) {
@@ -624,15 +622,15 @@ public class MainMenu : MonoBehaviour {
 						if(findName.ToLower()!=s.ToLower().Substring(0,findName.Length)) continue;
 						GUILayout.BeginHorizontal();
 						GUILayout.Label(s,GUILayout.Width(140));
-						GUILayout.Label("["+gameObject.customProperties["levelName"]+"]   \""+gameObject.name+"\"");
-						if(gameObject.playerCount>=gameObject.maxPlayers) {
+						GUILayout.Label("["+room.customProperties["levelName"]+"]   \""+room.name+"\"");
+						if(room.playerCount>=room.maxPlayers) {
 							GUILayout.Label("[FULL]",GUILayout.Width(100));
 						} else {
-							rC++;
+							joinableRoomCount++;
 							if(GUILayout.Button("JOIN",GUILayout.Width(100))) {
 								pIsHost=false;
-								pRoomName=gameObject.name;
-								chosenMapName=(gameObject.customProperties["levelName"] as string);
+								pRoomName=room.name;
+								chosenMapName=(room.customProperties["levelName"] as string);
 								if(Game.title=="MartianWars") {
 									loadChosenMap();
 								} else {
@@ -664,19 +662,19 @@ public class MainMenu : MonoBehaviour {
 			print("..no races available..");
 			pIsHost=true;
 		} else {
-			foreach(RoomInfo gameObject in PhotonNetwork.GetRoomList()) {
-				if(!object.Equals(chosenMapName,gameObject.customProperties["levelName"])) continue;
+			foreach(RoomInfo room in PhotonNetwork.GetRoomList()) {
+				if(!object.Equals(chosenMapName,room.customProperties["levelName"])) continue;
 				int levelReq=0;
-				if(gameObject.customProperties["levelReq"]!=null) {
-					levelReq=((int)gameObject.customProperties["levelReq"]);
+				if(room.customProperties["levelReq"]!=null) {
+					levelReq=((int)room.customProperties["levelReq"]);
 				}	
 				
-				if(gameObject.playerCount>=gameObject.maxPlayers) continue;
+				if(room.playerCount>=room.maxPlayers) continue;
 				if(levelReq>phpLogin.curLevel) continue;
 				// Only rooms with a nonzero countdown are picked; this cast requires every
 				// matching room to carry countdownToRace.
-				if((int)gameObject.customProperties["countdownToRace"]!=0) {
-					r=gameObject;
+				if((int)room.customProperties["countdownToRace"]!=0) {
+					r=room;
 					chosenMapName=r.customProperties["levelName"] as string;
 					break;
 				}

@@ -11,7 +11,7 @@ public class NetCar : Photon.MonoBehaviour
 	
 	private TextMesh nametag;
 	
-	private float tlfw=0f;
+	private float timeOfLastFlagWon=0f;
 	
 	private Vector3 correctPlayerPos = Vector3.zero; //We lerp towards this
 	private Quaternion correctPlayerRot = Quaternion.identity;
@@ -230,7 +230,7 @@ public class NetCar : Photon.MonoBehaviour
 		if(g.mode!="battle")
 			return;
 		string grabMsg = g.player.nickname+" grabbed "+g.player.enemyTeamName+" flag!";
-		if(string.Equals(g.mode,"battle")){;
+		if(string.Equals(g.mode,"battle")){
 			g.inform (grabMsg,1);
 		}
 		photonView.RPC("RPCflagGrab",PhotonTargets.Others,new object[]{g.player.nameID,grabMsg});
@@ -332,14 +332,14 @@ public class NetCar : Photon.MonoBehaviour
 	}
 	
 	void flagWon() { 
-		float checkTime=Time.time-tlfw;
+		float checkTime=Time.time-timeOfLastFlagWon;
 		if(checkTime<8){ 
 			//leave pronto!
 			gameManager.resetMyProps();
 			StartCoroutine( gameManager.LeaveRoom() );
 			return; 
 		}else{
-			tlfw=Time.time;
+			timeOfLastFlagWon=Time.time;
 		}
 		if(!string.Equals(g.mode,"battle")){			
 			return;
@@ -361,12 +361,12 @@ public class NetCar : Photon.MonoBehaviour
 	[RPC]
 	void RPCflagWon(string winningCarName,string msg) { 
 		
-		if(tlfw!=0){
-			float checkTime=Time.time-tlfw;
+		if(timeOfLastFlagWon!=0){
+			float checkTime=Time.time-timeOfLastFlagWon;
 			if(checkTime<8){ 
 				return; 
 			}else{
-				tlfw=Time.time;
+				timeOfLastFlagWon=Time.time;
 			}
 		}
 		
