@@ -297,7 +297,7 @@ public class Car : MonoBehaviour
 				// Changing Physics.gravity affects every rigidbody in the scene, not just this
 				// boat.
 				gravity.y = -45;
-				Physics.gravity=(gravity);
+				Physics.gravity=gravity;
 			}
 		}
 		if (tf.FindChild("wakeSprayL")) 
@@ -333,7 +333,7 @@ public class Car : MonoBehaviour
 				this.tf.FindChild("HeadlightR").light.enabled = false;
 				Vector3 headlightPos=tf.FindChild("HeadlightL").light.transform.localPosition;
 				headlightPos.x = 0;
-				tf.FindChild("HeadlightL").light.transform.localPosition=(headlightPos);
+				tf.FindChild("HeadlightL").light.transform.localPosition=headlightPos;
 			}
 		}
 		string typeID=type;
@@ -437,8 +437,8 @@ public class Car : MonoBehaviour
 	public virtual Transform dupTrans ( Transform origTF ) 
 	{
 		Transform dupTF=new GameObject().transform;
-		dupTF.position=(origTF.position);
-		dupTF.rotation=(origTF.rotation);
+		dupTF.position=origTF.position;
+		dupTF.rotation=origTF.rotation;
 		return dupTF;
 	}
 	public virtual void insertPlayer (  ) 
@@ -643,7 +643,7 @@ public class Car : MonoBehaviour
 				wheel.collider.suspensionDistance=0.8f;
 				Vector3 center = wheel.collider.center;
 				center.y = 0.2F;
-				wheel.collider.center=(center);
+				wheel.collider.center=center;
 			}
 			if (carTypeNum == 2 || carTypeNum == 5)
 			{
@@ -651,7 +651,7 @@ public class Car : MonoBehaviour
 				wheel.collider.mass=100;
 				Vector3 center = wheel.collider.center;
 				center.y = 0.7F;
-				wheel.collider.center=(center);
+				wheel.collider.center=center;
 				wheel.collider.suspensionDistance=2;
 				if(carTypeNum==2)wheel.collider.suspensionDistance=1.5f;
 			}
@@ -748,7 +748,7 @@ public class Car : MonoBehaviour
 				Vector3 localScale = healthBarGreenTF.localScale;
 				// The green bar's height is the health fraction: 40 health gives 0.4.
 				localScale.y = health*0.01f;
-				healthBarGreenTF.localScale=(localScale);
+				healthBarGreenTF.localScale=localScale;
 			}
 		}
 		if(health<=0)
@@ -772,8 +772,8 @@ public class Car : MonoBehaviour
 		if(isPlayer&&gun!=null) gun.reset();
 		if (type == "car")
 		{
-			rb.velocity = (Vector3.zero);
-			rb.angularVelocity = (Vector3.zero);
+			rb.velocity = Vector3.zero;
+			rb.angularVelocity = Vector3.zero;
 		}
 		if(snd!=null)snd.PlayOneShot(snd_Explode, 1f); else MonoBehaviour.print("WARNING: no snd!");
 		isActive=false;
@@ -797,7 +797,7 @@ public class Car : MonoBehaviour
 				GameObject blastObj = (GameObject)Instantiate(original, tf.position + new Vector3(0, 1, 0) + UnityEngine.Random.onUnitSphere * 2, Quaternion.identity);
 				blastObj.rigidbody.AddForce((blastObj.transform.position - this.transform.position) * 900);
 				blastObj.rigidbody.AddForce(UnityEngine.Random.onUnitSphere * 1000);
-				blastObj.rigidbody.velocity=(blastObj.rigidbody.velocity+rb.velocity);
+				blastObj.rigidbody.velocity=blastObj.rigidbody.velocity+rb.velocity;
 			}
 		}
 		// No tires fly off while the car is underwater.
@@ -808,7 +808,7 @@ public class Car : MonoBehaviour
 				Rigidbody rigidbody = ((Rigidbody)Instantiate(BlastTire, wheelObj.transform.position + new Vector3(0, 1, 0), Quaternion.identity));
 				rigidbody.AddForce((rigidbody.transform.position - this.transform.position) * 900);
 				rigidbody.AddForce(UnityEngine.Random.onUnitSphere * 1000);
-				rigidbody.velocity=(rigidbody.velocity+rb.velocity);
+				rigidbody.velocity=rigidbody.velocity+rb.velocity;
 			}
 		}
 		setVisible(false);
@@ -903,8 +903,8 @@ public class Car : MonoBehaviour
 	{
 		if (rb)
 		{
-			rb.velocity = (Vector3.zero);
-			rb.angularVelocity = (Vector3.zero);
+			rb.velocity = Vector3.zero;
+			rb.angularVelocity = Vector3.zero;
 		}
 		cStuckframes = 0;
 		if (Game.multiplayerMode != "arena" && !dbMode && Game.paths != null && Game.paths.points.length != 0) 
@@ -994,8 +994,8 @@ public class Car : MonoBehaviour
 				{
 					if (type == "car")
 					{
-						rb.velocity = (Vector3.zero);
-						rb.angularVelocity = (Vector3.zero);
+						rb.velocity = Vector3.zero;
+						rb.angularVelocity = Vector3.zero;
 					}
 					return;
 				}
@@ -1239,16 +1239,16 @@ public class Car : MonoBehaviour
 								// The meter slides from z = turboMeterZ at empty to 0 at full.
 								// With 7 and 50 juice it sits at 3.5.
 								localPosition.z = turboMeterZ - turboJuice / 100 * turboMeterZ;
-								turboMeter.transform.localPosition=(localPosition);
+								turboMeter.transform.localPosition=localPosition;
 								localPosition = turboMeter.transform.localPosition;
 								localPosition.z = turboMeter.transform.localPosition.z - 2.25f;
-								turboMeter.transform.localPosition=(localPosition);
+								turboMeter.transform.localPosition=localPosition;
 							}
 							else
 							{
 								Vector3 localPosition = this.turboMeter.transform.localPosition;
 								localPosition.z = turboMeterZ - turboJuice / 100 * turboMeterZ;
-								turboMeter.transform.localPosition=(localPosition);
+								turboMeter.transform.localPosition=localPosition;
 							}
 						}
 						// Active turbo forces full throttle, even for an enemy or a player not
@@ -1342,12 +1342,12 @@ public class Car : MonoBehaviour
 			//update green bar scale
 			Vector3 localScale = healthBarGreenTF.localScale;
 			localScale.y = health*0.01f;
-			healthBarGreenTF.localScale=(localScale);
+			healthBarGreenTF.localScale=localScale;
 			//update bar length
 			{
 				Vector3 barScale = healthBar.transform.localScale;
 				barScale.z = 1/armorCoef;
-				healthBar.transform.localScale=(barScale);
+				healthBar.transform.localScale=barScale;
 			}
 			if(--cShowHealth==0 && healthBar!=null) showChildren(healthBar,false);
 		}
@@ -1401,13 +1401,13 @@ public class Car : MonoBehaviour
 		{
 			if (type == "car")
 			{
-				rb.velocity = (rb.velocity * 0.93f);
-				rb.angularVelocity = (rb.angularVelocity * 0.93f);
+				rb.velocity = rb.velocity * 0.93f;
+				rb.angularVelocity = rb.angularVelocity * 0.93f;
 			}
 			else if (type == "tank")
 			{
-				rb.velocity = (rb.velocity * 0.98f);
-				rb.angularVelocity = (rb.angularVelocity * 0.98f);
+				rb.velocity = rb.velocity * 0.98f;
+				rb.angularVelocity = rb.angularVelocity * 0.98f;
 			}
 		}
 		if (!(tf.position.y < waterY))isOnWater = 0; else isOnWater++;
@@ -1448,11 +1448,11 @@ public class Car : MonoBehaviour
 							// speed 10, velocity is scaled by 0.8 + 0.02 × speed. At 5 that is 0.9
 							// per tick, and below 2 the car stops dead.
 							float slowdown = 0.8f + rb.velocity.magnitude*0.02f;
-							rb.velocity=(rb.velocity*slowdown);
+							rb.velocity=rb.velocity*slowdown;
 							if(rb.velocity.magnitude<2)
 							{
-								rb.velocity=(rb.velocity*0);
-								rb.angularVelocity=(rb.angularVelocity*0.5f);
+								rb.velocity=rb.velocity*0;
+								rb.angularVelocity=rb.angularVelocity*0.5f;
 							}
 						}
 					}
@@ -1552,7 +1552,7 @@ public class Car : MonoBehaviour
 			if(cJumpLock!=0)cJumpLock--;
 			// Angular velocity over maxAngVel is halved each tick. That is 2 rad/s by default, 1.6
 			// for the buggy and 1.2 for tanks.
-			if (rb.angularVelocity.magnitude > maxAngVel) rb.angularVelocity = (rb.angularVelocity * 0.5f);
+			if (rb.angularVelocity.magnitude > maxAngVel) rb.angularVelocity = rb.angularVelocity * 0.5f;
 		}
 	}
 	public virtual void jump (  ) 
@@ -1563,8 +1563,8 @@ public class Car : MonoBehaviour
 		snd.PlayOneShot(snd_Jump, 0.4f);
 		Vector3 velocity=rb.velocity;
 		velocity.y = rb.velocity.y + pJumpForce;
-		rb.velocity=(velocity);
-		if(type=="car")rb.angularVelocity=(rb.angularVelocity*0.2f);
+		rb.velocity=velocity;
+		if(type=="car")rb.angularVelocity=rb.angularVelocity*0.2f;
 		if(type=="boat")
 		{
 			// Boats never leave a jump rising faster than pJumpForce.
@@ -1572,7 +1572,7 @@ public class Car : MonoBehaviour
 			{
 				velocity = rb.velocity;
 				velocity.y = pJumpForce;
-				rb.velocity=(velocity);
+				rb.velocity=velocity;
 			}
 		}
 	}
@@ -1597,7 +1597,7 @@ public class Car : MonoBehaviour
 				wfc.stiffness = 0.5f;
 				// The one-time 2% speed cut applies only to "s" or freeze, not to "x".
 				if ((!Input.GetKey("x"))&&rb)
-					rb.velocity = (rb.velocity * 0.98f);
+					rb.velocity = rb.velocity * 0.98f;
 				foreach (Wheel wheel in wheels)
 				{
 					wheel.collider.sidewaysFriction = wfc;
@@ -1642,7 +1642,7 @@ public class Car : MonoBehaviour
 		tf.rotation = Quaternion.LookRotation(tf.forward);
 		tf.position+=Vector3.up * 0.5f;
 		if(type=="tank")tf.position+=Vector3.up * 2;
-		rb.angularVelocity=(rb.angularVelocity*0.8f);
+		rb.angularVelocity=rb.angularVelocity*0.8f;
 		resetTimer=0;
 		currentEnginePower=0;
 	}
@@ -1747,7 +1747,7 @@ public class Car : MonoBehaviour
 				{
 					// An airborne wheel graphic hangs the full suspensionRange below its collider.
 					Vector3 position = collider.transform.position + -collider.transform.up * suspensionRange;
-					wheel.wheelGraphic.position = (position);
+					wheel.wheelGraphic.position = position;
 				}	
 				// An airborne steer wheel's spin decays by 10% per frame. The others are scaled by
 				// 0.9 × (1 - throttle): they stop at once under full forward throttle and spin up
@@ -1787,10 +1787,10 @@ public class Car : MonoBehaviour
 			//zero out x,z
 			Quaternion localRotation=segment.transform.localRotation;
 			localRotation.x=0;
-			segment.transform.localRotation=(localRotation);
+			segment.transform.localRotation=localRotation;
 			localRotation=segment.transform.localRotation;
 			localRotation.z=0;
-			segment.transform.localRotation=(localRotation);
+			segment.transform.localRotation=localRotation;
 			prevWakeSegPos = tf.position;
 		}
 		//WAKESPRAY
@@ -1801,15 +1801,15 @@ public class Car : MonoBehaviour
 			sprayAmount = Mathf.Abs(localVelo.z) * 0.1f + localVelo.x * 1.2f;
 			Vector3 localVelocity = wakeSprayR.particleEmitter.localVelocity;
 			localVelocity.x = Mathf.Clamp(sprayAmount, 0, 100);
-			wakeSprayR.particleEmitter.localVelocity=(localVelocity);
+			wakeSprayR.particleEmitter.localVelocity=localVelocity;
 			
 			Vector3 worldVelocity = wakeSprayR.particleEmitter.worldVelocity;
 			worldVelocity.y = -Mathf.Abs(localVelo.x) * 0.2f;
-			wakeSprayR.particleEmitter.worldVelocity=(worldVelocity);
+			wakeSprayR.particleEmitter.worldVelocity=worldVelocity;
 			
 			localVelocity = wakeSprayR.particleEmitter.localVelocity;
 			localVelocity.z = localVelo.z * 0.5f;
-			wakeSprayR.particleEmitter.localVelocity=(localVelocity);
+			wakeSprayR.particleEmitter.localVelocity=localVelocity;
 			if (isOnWater == 0)
 			{
 				wakeSprayR.particleEmitter.minSize *= 0.98f;
@@ -1824,22 +1824,22 @@ public class Car : MonoBehaviour
 			}
 			Vector3 localPosition = wakeSprayR.transform.localPosition;
 			localPosition.x = wakeSprayR.particleEmitter.maxSize * 0.3f;
-			wakeSprayR.transform.localPosition=(localPosition);
+			wakeSprayR.transform.localPosition=localPosition;
 		}
 		{
 			//left
 			sprayAmount = -(Mathf.Abs(localVelo.z) * 0.1f) + localVelo.x * 1.2f;
 			Vector3 localVelocity = wakeSprayL.particleEmitter.localVelocity;
 			localVelocity.x = Mathf.Clamp(sprayAmount, -100, 0);
-			wakeSprayL.particleEmitter.localVelocity=(localVelocity);
+			wakeSprayL.particleEmitter.localVelocity=localVelocity;
 			
 			Vector3 worldVelocity = wakeSprayL.particleEmitter.worldVelocity;
 			worldVelocity.y = -Mathf.Abs(localVelo.x) * 0.2f;
-			wakeSprayL.particleEmitter.worldVelocity=(worldVelocity);
+			wakeSprayL.particleEmitter.worldVelocity=worldVelocity;
 			
 			localVelocity = wakeSprayL.particleEmitter.localVelocity;
 			localVelocity.z = localVelo.z * 0.5f;
-			wakeSprayL.particleEmitter.localVelocity=(localVelocity);
+			wakeSprayL.particleEmitter.localVelocity=localVelocity;
 			if (isOnWater == 0)
 			{
 				wakeSprayL.particleEmitter.minSize *= 0.98f;
@@ -1852,7 +1852,7 @@ public class Car : MonoBehaviour
 			}
 			Vector3 localPosition = wakeSprayL.transform.localPosition;
 			localPosition.x = -wakeSprayL.particleEmitter.maxSize * 0.3f;
-			wakeSprayL.transform.localPosition=(localPosition);
+			wakeSprayL.transform.localPosition=localPosition;
 		}
 		if(isOnWater != 0)
 		{
