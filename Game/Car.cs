@@ -10,7 +10,7 @@ public class Car : MonoBehaviour
         public const int SPEC = -1;//spectator: no car
     }
     public float wheelCount = 0;
-    private bool uAssigned = false;
+    private bool upgradesAssigned = false;
     private Game g = null;
     [HideInInspector]
     public bool isAdmin = false;
@@ -336,8 +336,7 @@ public class Car : MonoBehaviour
 				tf.FindChild("HeadlightL").light.transform.localPosition=headlightPos;
 			}
 		}
-		string typeID=type;
-		switch (typeID)
+		switch (type)
 		{
 			case "car":
 			{
@@ -1434,8 +1433,7 @@ public class Car : MonoBehaviour
 				cResetToTrackLock--;
 				MonoBehaviour.print("cResetToTrackLock=" + cResetToTrackLock);
 			}
-			string typeID = type;
-			switch (typeID)
+			switch (type)
 			{
 				case "car":
 				{
@@ -2235,10 +2233,10 @@ public class Car : MonoBehaviour
 	public virtual void assignUpgrades ( int[] upgrades ) 
 	{
 		// Upgrades apply only once per car. Later calls only print a warning.
-		if(uAssigned)MonoBehaviour.print("WARNING: uAssigned!!!");
+		if(upgradesAssigned)MonoBehaviour.print("WARNING: upgradesAssigned!!!");
 		else
 		{
-			uAssigned=true;
+			upgradesAssigned=true;
 			MonoBehaviour.print("________________assignUpgrades__________________");
 			if(upgrades[Game.kSpeed]>0)
 			{

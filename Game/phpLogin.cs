@@ -313,7 +313,7 @@ public class phpLogin : MonoBehaviour
 				}
 			}
 			
-			//FAILED sting.finds
+			//FAILED: the server's answer
 			switch (www.text) {
 			case "missingLoginOrPass":
 				formText = "PROBLEM!\nYou must enter your Login and Password!";
